@@ -1,0 +1,7 @@
+namespace SYSATIX.Shared.Clases.Scoped
+{
+	public class DM
+	{
+		public DM() { }
+    }
+}

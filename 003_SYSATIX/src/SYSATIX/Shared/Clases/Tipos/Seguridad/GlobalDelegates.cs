@@ -1,0 +1,10 @@
+using System;
+
+namespace SYSATIX.Shared.Clases.Tipos.Seguridad
+{
+    /// <summary>
+    /// Connection failure callback. It carries the exception and a separate message meant for the
+    /// client.
+    /// </summary>
+    public delegate void dConnectedFailed(Exception ex, string mensajeCliente);
+}
