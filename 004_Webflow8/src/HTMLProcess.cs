@@ -95,8 +95,6 @@ namespace Webflow._8
         public event OnLoggedOutDetected OnLogout;
         /// <summary>
         /// ProcessIdSesion is a random number from 1000 to 9998 that tells runs apart in the logs.
-        /// Config.LoggedOutAction is not copied, so LoggedOutAction stays at its default of None
-        /// unless it is set afterwards.
         /// </summary>
         public HTMLProcess(HTMLProcessConfig Config, OnSuccess _OnSuccess, OnError _OnError)
         {
@@ -109,6 +107,7 @@ namespace Webflow._8
             // every text, so every failure would be treated as logged out.
             this.RegexLoggedOut = new Regex(Config.LoggedOutExpression);
             this.Retries = Config.Retries;
+            this.LoggedOutAction = Config.LoggedOutAction;
             this.StepIdInit = Config.StepIdInit;
             this.EnExito = _OnSuccess;
             this.EnError = _OnError;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Control.HTMLContainers;
 using System.Data;
 using System.Diagnostics;
 using System.Dynamic;
@@ -9,10 +8,9 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using Docnet.Core.Models;
-using HTMLFilter;
-using HTMLProcess;
-using HTMLResponseHelper;
-using HTMLStage;
+using static Webflow._8.HTMLProcess;
+using static Webflow._8.HTMLResponseHelper;
+using static Webflow._8.HTMLStage;
 using Newtonsoft.Json;
 using Timer = System.Timers.Timer;
 
@@ -389,11 +387,11 @@ public class Webflow : IDisposable
         IEnumerable<HTMLStageConfiguration> StagesHijas;
         if (ParentStageId == "")
         {
-            StagesHijas = StagesConfiguration.Cast<HTMLStageConfiguration>().Where(C => C.StartMode == HTMLStageConfiguration.StartModes.Event && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Value == C.StageId).Count() == 0);
+            StagesHijas = StagesConfiguration.Cast<HTMLStageConfiguration>().Where(C => C.StartMode == HTMLStageConfiguration.StartModes.OneTime && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Value == C.StageId).Count() == 0);
         }
         else
         {
-            StagesHijas = StagesConfiguration.Cast<HTMLStageConfiguration>().Where(C => C.StartMode == HTMLStageConfiguration.StartModes.Event && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Key == C.StageId).Select(R => R.Value).ToList().Contains(C.StageId));
+            StagesHijas = StagesConfiguration.Cast<HTMLStageConfiguration>().Where(C => C.StartMode == HTMLStageConfiguration.StartModes.OneTime && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Key == C.StageId).Select(R => R.Value).ToList().Contains(C.StageId));
         }
 
         foreach (HTMLStageConfiguration Stage in StagesHijas)
@@ -457,7 +455,7 @@ public class Webflow : IDisposable
     /// </summary>
     private void Login(OnSuccess Delegado)
     {
-        HTMLProcess.HTMLProcess Login = new HTMLProcess.HTMLProcess(LoginProcessConfig, Delegado, TerminarError);
+        HTMLProcess Login = new HTMLProcess(LoginProcessConfig, Delegado, TerminarError);
         Login.SimulateError = SimulateError;
         Login.OnMessage += OnMesageInternal;
         Login.EnExito = (WF, Salida, TareaOrigen) =>
@@ -548,8 +546,8 @@ public class Webflow : IDisposable
     /// <summary>
     /// Reset clears every stage queue before pausing, so no queued task survives the new login.
     /// Cookies are replaced before logging in again so that the login starts with no session
-    /// cookies. After a successful login, Reset seeds the stages again from the start and Continue
-    /// resumes the paused stages.
+    /// cookies. After a successful login, Reset seeds the stages again from the start and resumes
+    /// them, and Continue resumes the paused stages.
     /// </summary>
     private void LoggedoutDetected()
     {
@@ -569,6 +567,7 @@ public class Webflow : IDisposable
             if (LogoutAction == WebflowLogoutType.Reset)
             {
                 IniciarStages();
+                Resume();
             }
             else if (LogoutAction == WebflowLogoutType.Continue)
             {
