@@ -554,7 +554,7 @@ namespace EvveTor
         {
             if ((endpointConfiguration == EndpointConfiguration.CustomBinding_Global))
             {
-                return new System.ServiceModel.EndpointAddress("http://w.sample-host.example/Servicios/Global.svc");
+                return new System.ServiceModel.EndpointAddress(SYSATIX.Shared.StaticValues.Valor("CD_GLOBAL_SVC", "http://w.sample-host.example/Servicios/Global.svc"));
             }
             throw new System.InvalidOperationException(string.Format("No se pudo encontrar un punto de conexión con el nombre \"{0}\".", endpointConfiguration));
         }

@@ -204,7 +204,7 @@ namespace TELNEVEX
         {
             if ((endpointConfiguration == EndpointConfiguration.CustomBinding_AIS))
             {
-                return new System.ServiceModel.EndpointAddress("http://w.sample-host.example/Servicios/AIS.svc");
+                return new System.ServiceModel.EndpointAddress(SYSATIX.Shared.StaticValues.Valor("CD_AIS_SVC", "http://w.sample-host.example/Servicios/AIS.svc"));
             }
             throw new System.InvalidOperationException(string.Format("No se pudo encontrar un punto de conexión con el nombre \"{0}\".", endpointConfiguration));
         }

@@ -1,6 +1,5 @@
 using SYSATIX.Shared.Clases.Helpers.Entorno;
 using SYSATIX.Shared.Clases.Scoped;
-using SYSATIX.Shared.Controles.Comandas;
 using SYSATIX.Shared.Controles.Globales;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;

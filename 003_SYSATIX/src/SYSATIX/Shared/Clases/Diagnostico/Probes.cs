@@ -40,7 +40,7 @@ public class Probes
         if (formFactor.IsServer())
             hayDNS = true;
         else
-            hayDNS = await HayDNS("www.google.com");
+            hayDNS = await HayDNS(StaticValues.Valor("CD_DNS_HOST", "www.google.com"));
 
         // SERVIODORES
         HttpStatusCode statusCode;
@@ -97,7 +97,7 @@ public class Probes
         try
         {
             // Two public IP addresses are pinged, so the check works without DNS.
-            string[] servers = { "8.8.8.8", "4.2.2.2" };
+            string[] servers = StaticValues.Valor("CD_PING_SERVERS", "8.8.8.8,4.2.2.2").Split(',');
 
             // Realizar pruebas en múltiples servidores
             using (var pinger = new Ping())

@@ -1,6 +1,5 @@
 using SYSATIX.Shared.Controles.Globales;
 using SYSATIX.Shared.Services;
-using static HSecurity;
 
 namespace SYSATIX.Shared.Clases.Interfaces;
 

@@ -32,5 +32,18 @@ namespace SYSATIX.Shared.Clases.Scoped
 
             return result;
         }
+
+        public object JsonDataPost(string url, Dictionary<string, string> valores)
+        {
+            var result = Task.Run(
+            async () =>
+            {
+                var respuesta = await _httpClient.PostAsync(url, new FormUrlEncodedContent(valores));
+                respuesta.EnsureSuccessStatusCode();
+                return await respuesta.Content.ReadAsStringAsync();
+            }).Result;
+
+            return JObject.Parse(result);
+        }
     }
 }

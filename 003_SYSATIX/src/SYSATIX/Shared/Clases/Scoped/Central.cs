@@ -24,7 +24,7 @@ namespace SYSATIX.Shared.Clases.Scoped
         protected Logger _logger = new();
         protected WSConnect _wsConnect;
         public bool _isPCCapable { get; set; }
-        SYSATIX.Shared.Clases.Seguridad.Crypto _cryptoToken = new(Webflow._8.Crypto.Tipo.AES, "YOUR_TOKEN_KEY", "YOUR_TOKEN_IV");
+        SYSATIX.Shared.Clases.Seguridad.Crypto _cryptoToken = new(Webflow._8.Crypto.Tipo.AES, StaticValues.Valor("CD_TOKEN_KEY", "YOUR_TOKEN_KEY"), StaticValues.Valor("CD_TOKEN_IV", "YOUR_TOKEN_IV"));
         protected bool _initialized { get; set; } = false;
         bool IPrincipal._initialized { get => _initialized; set => _initialized = value; }
         public HApp.App _activeApp { get; set; }
@@ -34,10 +34,10 @@ namespace SYSATIX.Shared.Clases.Scoped
         {
             _servers = new() 
             { 
-                _wsServer = "wss://w.accounting-app.example/Handlers/Connect.ashx",
-                _svcServer = "https://w.accounting-app.example/Service.svc",
-                _gRPCServer = "https://g.accounting-app.example/",
-                _APIServer = "https://a.accounting-app.example/",
+                _wsServer = StaticValues.Valor("CD_WS_SERVER", "wss://w.accounting-app.example/Handlers/Connect.ashx"),
+                _svcServer = StaticValues.Valor("CD_SVC_SERVER", "https://w.accounting-app.example/Service.svc"),
+                _gRPCServer = StaticValues.Valor("CD_GRPC_SERVER", "https://g.accounting-app.example/"),
+                _APIServer = StaticValues.Valor("CD_API_SERVER", "https://a.accounting-app.example/"),
             };
         }
 

@@ -46,7 +46,7 @@ namespace SYSATIX.Shared.Clases.Scoped
             }
             catch (Exception ex)
             {
-                principal.Log(ex, HLogEvento.EventosSeveridad.Critico, _ctx1: "Seguridad", _ctx2: "Login usuario", _data: new List<string> { usuario });
+                principal.Log(ex, HLogEvento.EventosSeveridad.Critico, modulo: "Seguridad", operacion: "Login usuario", datos: new List<string> { usuario });
                 delegadoError.Invoke(ex);
             }
         }
@@ -136,7 +136,7 @@ namespace SYSATIX.Shared.Clases.Scoped
             {
                 var credencial = cliente.OneTimePassGet(new EvveTor.OneTimePassGetRequest(principal.GenerarToken(), principal.Encriptar(valores, true))).OneTimePassGetResult;
                 var token = principal.Decriptar(credencial);
-                principal.Log(HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Critico, _ctx1: "Seguridad", _ctx2: "OneTimePass solicitar", _data: [email]);
+                principal.Log(HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Critico, modulo: "Seguridad", operacion: "OneTimePass solicitar", datos: [email]);
                 delegadoOk.Invoke(token);
             }
             catch (Exception ex)
@@ -165,7 +165,7 @@ namespace SYSATIX.Shared.Clases.Scoped
                 var verificado = cliente.OneTimePassVerify(new EvveTor.OneTimePassVerifyRequest(principal.GenerarToken(), principal.Encriptar(valores, true))).OneTimePassVerifyResult;
                 if(verificado)
                 {
-                    principal.Log(HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Critico, _ctx1: "Seguridad", _ctx2: "OneTimePass verificar", _data: [email]);
+                    principal.Log(HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Critico, modulo: "Seguridad", operacion: "OneTimePass verificar", datos: [email]);
                     delegadoOk.Invoke();
                 }
                 else

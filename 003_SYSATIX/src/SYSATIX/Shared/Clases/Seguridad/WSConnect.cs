@@ -18,7 +18,7 @@ namespace SYSATIX.Shared.Clases.Seguridad
         ClientWebSocket? _conexion;
         RSACryptoServiceProvider RSA;
         Crypto _cryptoCOM;
-        public Crypto _cryptoFijo { get; private set; } = new Crypto(default(Crypto.Tipo), "<FIXED_KEY_PLACEHOLDER>", "<FIXED_IV_PLACEHOLDER>");
+        public Crypto _cryptoFijo { get; private set; } = new Crypto(default(Crypto.Tipo), StaticValues.Valor("CD_FIXED_KEY", "<FIXED_KEY_PLACEHOLDER>"), StaticValues.Valor("CD_FIXED_IV", "<FIXED_IV_PLACEHOLDER>"));
         Central _principal;
         /// <summary>
         /// Servidor de seguridad
@@ -32,6 +32,8 @@ namespace SYSATIX.Shared.Clases.Seguridad
         private int _maxRetries = 10;
         //Estado de Conexion
         public bool _conectado { get; private set; }
+        private bool _cerrado = false;
+        private volatile bool _enviando = false;
         /// Cookies
         private Dictionary<string, string> _cookies;
         //Mensajes
@@ -307,6 +309,7 @@ namespace SYSATIX.Shared.Clases.Seguridad
                     while (_envios.Count > 0)
                     {
                         //Obtener Mensaje de Cola
+                        _enviando = true;
                         _envios.TryDequeue(out HSeguridadMensaje? mensaje);
                         if (mensaje != null)
                         {
@@ -317,12 +320,14 @@ namespace SYSATIX.Shared.Clases.Seguridad
                             await _conexion.SendAsync(buffer, WebSocketMessageType.Binary, true, CancellationToken.None);
                             LogConnect(HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Detalle, "WebSocket", "Mensaje Enviado", new() { mensaje.Operacion.ToString(), $"mensajeId:{mensaje.Id}" });
                         }
+                        _enviando = false;
                     }
                 }
                 catch (Exception ex)
                 {
                     LogConnect(ex, HLogEvento.EventosSeveridad.Hito, "WebSocket", "Mensaje Enviado");
                 }
+                _enviando = false;
                 Thread.Sleep(20);
             }
             _conectado = false;
@@ -343,6 +348,8 @@ namespace SYSATIX.Shared.Clases.Seguridad
                     return;
                 }
             }
+            if (!_cerrado)
+                InitConectar();
         }
 
         /// <summary>
@@ -424,6 +431,9 @@ namespace SYSATIX.Shared.Clases.Seguridad
         public void Dispose()
         {
             LogConnect(HLogEvento.EventosTipo.Advertencia, HLogEvento.EventosSeveridad.Critico, "WebSocket", "Disposing");
+            _cerrado = true;
+            // Lo que queda en cola (como los registros de Flush) sale antes de cerrar la conexión.
+            SpinWait.SpinUntil(() => (_envios.IsEmpty && !_enviando) || _conexion?.State != WebSocketState.Open, TimeSpan.FromSeconds(5));
             try
             {
                 if (_conexion != null)

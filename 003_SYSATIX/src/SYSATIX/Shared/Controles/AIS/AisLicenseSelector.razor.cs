@@ -1,5 +1,4 @@
 using SYSATIX.Shared.Clases.Tipos;
-using SYSATIX.Shared.Controles.AIS.Modales.AppEsqueleto;
 using SYSATIX.Shared.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

@@ -108,7 +108,7 @@ namespace SYSATIX.Shared.Controles.AIS
             if (Bloquear)
             {
                 // Indicador de carga
-                builder.AddMarkupContent(29, "<div><center class=\"m-3\"><img src=\"_content/SYSATIX.Shared/Imagenes/Logo-Simple.png\" class=\"mini-rotating-logo\" alt=\"Cargando\"></center></div>");
+                builder.AddMarkupContent(29, "<div><center class=\"m-3\"><img src=\"_content/CD.Shared/Imagenes/Logo-Simple.png\" class=\"mini-rotating-logo\" alt=\"Cargando\"></center></div>");
             }
             else
             {

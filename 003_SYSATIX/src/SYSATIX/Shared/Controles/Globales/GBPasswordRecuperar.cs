@@ -2,7 +2,6 @@ using System;
 using SYSATIX.Shared.Clases.Scoped;
 using SYSATIX.Shared.Clases.Tipos;
 using SYSATIX.Shared.Services;
-using SYSATIX.Shared.StaticClasses;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -44,7 +43,7 @@ namespace SYSATIX.Shared.Controles.Globales
                 case Visual.Etapa1:
                     builder.OpenElement(0, "div");
                     builder.AddAttribute(1, "class", "p-4");
-                    builder.AddMarkupContent(2, "<div class=\"row\"><div class=\"d-flex justify-content-center\"><img src=\"_content/SYSATIX.Shared/Imagenes/Logo-Simple.png\" width=\"90\" class=\"logo-small\" alt=\"Logo\"></div></div>\r\n            ");
+                    builder.AddMarkupContent(2, "<div class=\"row\"><div class=\"d-flex justify-content-center\"><img src=\"_content/CD.Shared/Imagenes/Logo-Simple.png\" width=\"90\" class=\"logo-small\" alt=\"Logo\"></div></div>\r\n            ");
                     builder.AddMarkupContent(3, "<div class=\"row\"><div class=\"d-flex justify-content-center\"><h2 class=\"m-3\">Recuperar contraseña</h2></div></div>\r\n            ");
                     builder.AddMarkupContent(4, "<div class=\"row mt-4\"><div class=\"d-flex justify-content-center\"><center><label for=\"txbEmail\" class=\"form-label m-2\" style=\"max-width:300px\">Proporcione el correo electrónico con el que registró su cuenta.</label></center></div></div>\r\n            ");
                     builder.OpenElement(5, "div");

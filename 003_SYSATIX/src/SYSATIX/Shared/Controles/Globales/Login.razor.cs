@@ -11,7 +11,6 @@ using System.Data;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using Webflow._8;
-using Webflow._8.Webforms;
 using static SYSATIX.Shared.Clases.Helpers.Entorno.HLogEvento;
 
 namespace SYSATIX.Shared.Controles.Globales
@@ -365,7 +364,7 @@ namespace SYSATIX.Shared.Controles.Globales
                 {
 
 
-                    if (ex.Message == "La cuenta necesita verificación, verifique su correo electrónico") { SolicitarActivar(_usuarioTxb, _passwordTxb); return; }
+                    if (ex.Message == "La cuenta necesita verificación, verifique su correo electrónico") { _loggingin = false; SolicitarActivar(_usuarioTxb, _passwordTxb); return; }
                     principalUI.Log(Clases.Helpers.Entorno.HLogEvento.EventosTipo.Informacion, Clases.Helpers.Entorno.HLogEvento.EventosSeveridad.Detalle, "Authentication", "Login", ["Fallo SHA256 reintentar con MD5"]);
                     LoginMD5();
                 });

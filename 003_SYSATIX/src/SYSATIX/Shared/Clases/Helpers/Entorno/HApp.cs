@@ -46,7 +46,7 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
                 ProductoCodigo = HApp.App.AIS,
                 ProductoId = 1,
                 ProductoNombre = "Administrador IDSE-SUA",
-                Logo = "_content/SYSATIX.Shared/Imagenes/Logos/Logo-AIS.png",
+                Logo = "_content/CD.Shared/Imagenes/Logos/Logo-AIS.png",
                 Features = new List<string>
                 {
                     "Confronta IDSE vs SUA",
@@ -62,7 +62,7 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
                 ProductoCodigo = HApp.App.AISD,
                 ProductoId = 4,
                 ProductoNombre = "Cumplimiento IMSS - Despachos contables",
-                Logo = "_content/SYSATIX.Shared/Imagenes/Logos/Logo-AISD.png",
+                Logo = "_content/CD.Shared/Imagenes/Logos/Logo-AISD.png",
                 Features = new List<string>
                 {
                     "Identifica diferencias entre IDSE, SUA y nóminas, evita multas por errores",
@@ -77,7 +77,7 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
                 ProductoCodigo = HApp.App.SUAR,
                 ProductoId = 5,
                 ProductoNombre = "SUA Recuperación",
-                Logo = "_content/SYSATIX.Shared/Imagenes/Logos/Logo-REC.png",
+                Logo = "_content/CD.Shared/Imagenes/Logos/Logo-REC.png",
                 Features = new List<string>
                 {
                     "Corrección datos corruptos en SUA",
@@ -91,7 +91,7 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
                  ProductoCodigo = HApp.App.DM,
                  ProductoId = 2,
                  ProductoNombre = "Mis impuestos",
-                 Logo = "_content/SYSATIX.Shared/Imagenes/Logos/Logo-DM.png",
+                 Logo = "_content/CD.Shared/Imagenes/Logos/Logo-DM.png",
                  Features = new List<string>
                  {
                     "Descarga de CFDI del portal del SAT (emitidos y recibidos)",

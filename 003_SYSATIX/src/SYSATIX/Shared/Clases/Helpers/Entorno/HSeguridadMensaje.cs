@@ -15,8 +15,8 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
 
         private Guid _id;
         public Guid Id { get => _id; set => _id = value; }
-        private Clases.Operaciones _operacion;
-        public Clases.Operaciones Operacion { get => _operacion; set => _operacion = value; }
+        private Operaciones _operacion;
+        public Operaciones Operacion { get => _operacion; set => _operacion = value; }
         private bool _echo;
         public bool IsEcho { get => _echo; set => _echo = value; }
         private string _data;
