@@ -28,8 +28,10 @@ namespace Microsoft.Extensions.DependencyInjection
 {
     public static class BlazorWebViewServiceCollectionExtensions
     {
-        /// <summary>Registers the Blazor web view services (the served WebView package does that work).</summary>
-        public static IServiceCollection AddMauiBlazorWebView(this IServiceCollection services)
-            => services.AddBlazorWebView();
+        /// <summary>
+        /// The real one registers the web view's Blazor services; here no web view runs, and the host
+        /// stand-in gives the components Blazor Server's services, so nothing is registered.
+        /// </summary>
+        public static IServiceCollection AddMauiBlazorWebView(this IServiceCollection services) => services;
     }
 }
