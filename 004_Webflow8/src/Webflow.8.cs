@@ -376,8 +376,8 @@ public class Webflow : IDisposable
 
 
     /// <summary>
-    /// Gives each Event stage a depth, following Relaciones (a Key stage feeds its Value stage).
-    /// With an empty parent it takes the roots, meaning Event stages that no relation points to,
+    /// Gives each OneTime stage a depth, following Relaciones (a Key stage feeds its Value stage).
+    /// With an empty parent it takes the roots, meaning OneTime stages that no relation points to,
     /// and gives them level 1. Each stage fed by ParentStageId then gets LevelId, and the walk
     /// recurses one level deeper. For A-&gt;B-&gt;C, A gets 1, B gets 2 and C gets 3. A stage
     /// reachable by several paths keeps the level of the last path visited.
@@ -604,7 +604,7 @@ public class Webflow : IDisposable
 
         // Levels must be assigned before any stage is created, since the stages are built from
         // these configurations and IniciarStages later picks level 1 stages. Recurrent stages were
-        // set to -1 just above, and this pass only touches Event stages, so they keep -1.
+        // set to -1 just above, and this pass only touches OneTime stages, so they keep -1.
         StageLevelCreator("", 1);
 
         foreach (HTMLStageConfiguration stageConfiguration in StagesConfiguration)

@@ -44,13 +44,9 @@ public class ComponentesTests
     {
         var c = await Conectar();
         using var ctx = Contexto(c);
-        var login = ctx.Render<Login>(p => p.Add(x => x._conectado, true));
-        await Esperar(() => c.Principal._pruebas != null);
         int consola = Consola.Length;
 
-        login.WaitForElement("#TxtUsuario").Change("abc");
-        login.Find("#TxtPassword").Change("Secreta#2026");
-        login.Find("button.btn-primary").Click();
+        var login = await Ingresar(ctx, c, "abc", "Secreta#2026");
         Assert.StartsWith("Proporcione su usuario", login.Find(".alert-danger").TextContent);
 
         login.Find("#TxtUsuario").Change("alguien@despacho.mx");

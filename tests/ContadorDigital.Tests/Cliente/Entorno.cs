@@ -7,6 +7,7 @@ using CD.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Servidor;
 using SYSATIX;
+using SYSATIX.Shared.Controles.Globales;
 using SYSATIX.Shared.Services;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -84,6 +85,21 @@ public static class Entorno
         ctx.Services.AddSingleton(cliente.FormFactor);
         ctx.Services.AddSingleton(cliente.Api);
         return ctx;
+    }
+
+    /// <summary>Login conectado, ya con el diagnóstico de Probes hecho; con usuario y contraseña, pulsa Ingresar.</summary>
+    public static async Task<IRenderedComponent<Login>> Ingresar(BunitContext ctx, ClienteLocal cliente, string? email = null, string? password = null)
+    {
+        var login = ctx.Render<Login>(p => p.Add(x => x._conectado, true));
+        await Esperar(() => cliente.Principal._pruebas != null);
+        login.WaitForElement("#TxtUsuario");
+        if (email != null)
+        {
+            login.Find("#TxtUsuario").Change(email);
+            login.Find("#TxtPassword").Change(password);
+            login.Find("button.btn-primary").Click();
+        }
+        return login;
     }
 
     /// <summary>Completa el trámite con el servicio y devuelve el error, o null si salió bien.</summary>

@@ -82,16 +82,6 @@ public class ServiciosTests
         Assert.Equal("López Ruiz", otro.Principal._usuario.Apellidos);
     }
 
-    private static async Task<IRenderedComponent<Login>> IngresarConLogin(BunitContext ctx, ClienteLocal c, string email, string password)
-    {
-        var login = ctx.Render<Login>(p => p.Add(x => x._conectado, true));
-        await Esperar(() => c.Principal._pruebas != null);
-        login.WaitForElement("#TxtUsuario").Change(email);
-        login.Find("#TxtPassword").Change(password);
-        login.Find("button.btn-primary").Click();
-        return login;
-    }
-
     [Fact]
     public async Task Login_ContrasenaIncorrectaFallaConSHA256YMD5_YCuentaMD5PasaASHA256()
     {
@@ -99,7 +89,7 @@ public class ServiciosTests
         Entorno.Servidor.Cuentas["antigua@despacho.mx"] = new() { UID = 7, Nombre = "Eva", Email = "antigua@despacho.mx", Hash = Crypto.GenerarMD5("Vieja#2019"), Verificada = true };
         using var ctx = Contexto(c);
 
-        var login = await IngresarConLogin(ctx, c, "antigua@despacho.mx", "Equivocada#1");
+        var login = await Ingresar(ctx, c, "antigua@despacho.mx", "Equivocada#1");
         login.WaitForAssertion(() => Assert.Equal("Usuario y/o contraseña inválida", login.Find(".alert-danger").TextContent), TimeSpan.FromSeconds(30));
         Assert.Null(c.Principal._usuario);
 
@@ -116,7 +106,7 @@ public class ServiciosTests
         Assert.Null(await Crear(c, "pendiente@despacho.mx", "Secreta#2026"));
         using var ctx = Contexto(c);
 
-        var login = await IngresarConLogin(ctx, c, "pendiente@despacho.mx", "Secreta#2026");
+        var login = await Ingresar(ctx, c, "pendiente@despacho.mx", "Secreta#2026");
 
         login.WaitForAssertion(() => Assert.Contains("Verifica tu cuenta", login.Markup), TimeSpan.FromSeconds(30));
         Assert.Equal(Login.EstadoVisual.ActivarCuenta, login.Instance.Visual);
@@ -128,10 +118,9 @@ public class ServiciosTests
     {
         var c = await Conectar();
         using var ctx = Contexto(c);
-        var login = ctx.Render<Login>(p => p.Add(x => x._conectado, true));
-        await Esperar(() => c.Principal._pruebas != null);
+        var login = await Ingresar(ctx, c);
 
-        login.WaitForElement("button.btn-dark").Click();
+        login.Find("button.btn-dark").Click();
 
         login.WaitForAssertion(() => Assert.Contains("cuéntenos de su despacho", login.Find("h5").TextContent), TimeSpan.FromSeconds(30));
         Assert.Equal(5, login.FindAll("label.form-text.m-1").Count(l => l.TextContent.EndsWith("?")));

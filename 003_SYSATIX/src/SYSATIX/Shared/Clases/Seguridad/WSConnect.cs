@@ -320,7 +320,6 @@ namespace SYSATIX.Shared.Clases.Seguridad
                             await _conexion.SendAsync(buffer, WebSocketMessageType.Binary, true, CancellationToken.None);
                             LogConnect(HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Detalle, "WebSocket", "Mensaje Enviado", new() { mensaje.Operacion.ToString(), $"mensajeId:{mensaje.Id}" });
                         }
-                        _enviando = false;
                     }
                 }
                 catch (Exception ex)
