@@ -70,16 +70,14 @@ public partial class ServidorLocal
     /// <summary>Los datos llegan con la llave de sesión, o (usuario y contraseña) en RSA sobre la sesión comprimida.</summary>
     private Dictionary<string, string> Datos(Sesion sesion, string datos)
     {
-        string json;
+        Dictionary<string, string> Leer(string json) => JsonConvert.DeserializeObject<Dictionary<string, string>>(json)!;
         try
         {
-            json = sesion.Llave.DecriptarTexto(datos);
-            return JsonConvert.DeserializeObject<Dictionary<string, string>>(json)!;
+            return Leer(sesion.Llave.DecriptarTexto(datos));
         }
         catch (Exception)
         {
-            json = Encoding.UTF8.GetString(sesion.Llave.Decriptar(_rsa.Decrypt(Convert.FromBase64String(datos), RSAEncryptionPadding.Pkcs1), true));
-            return JsonConvert.DeserializeObject<Dictionary<string, string>>(json)!;
+            return Leer(Encoding.UTF8.GetString(sesion.Llave.Decriptar(_rsa.Decrypt(Convert.FromBase64String(datos), RSAEncryptionPadding.Pkcs1), true)));
         }
     }
 

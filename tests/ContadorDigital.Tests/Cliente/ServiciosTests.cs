@@ -165,32 +165,26 @@ public class ServiciosTests
         var c = await ClienteConSesion("ais@despacho.mx");
         var ais = new AIS();
         ais.Init(c.FormFactor, c.Principal);
-        Task<(DataTable?, Exception?)> Tabla(Action<SYSATIX.Shared.Clases.Tipos.dVoidDataTable, SYSATIX.Shared.Clases.Tipos.dError> llamada)
+        Task<(T?, Exception?)> Resultado<T>(Action<Action<T>, SYSATIX.Shared.Clases.Tipos.dError> llamada) where T : class
         {
-            var fin = new TaskCompletionSource<(DataTable?, Exception?)>();
-            llamada(dt => fin.TrySetResult((dt, null)), ex => fin.TrySetResult((null, ex)));
-            return fin.Task.WaitAsync(TimeSpan.FromSeconds(60));
-        }
-        Task<(DataSet?, Exception?)> DataSet(Action<SYSATIX.Shared.Clases.Tipos.dVoidDataSet, SYSATIX.Shared.Clases.Tipos.dError> llamada)
-        {
-            var fin = new TaskCompletionSource<(DataSet?, Exception?)>();
-            llamada(ds => fin.TrySetResult((ds, null)), ex => fin.TrySetResult((null, ex)));
+            var fin = new TaskCompletionSource<(T?, Exception?)>();
+            llamada(valor => fin.TrySetResult((valor, null)), ex => fin.TrySetResult((null, ex)));
             return fin.Task.WaitAsync(TimeSpan.FromSeconds(60));
         }
 
-        var (creada, _) = await Tabla((ok, error) => ais.EmpresaCrear("Y5412345108", "ClaveEmpresa1", "Comercial Norte", ok, error));
+        var (creada, _) = await Resultado<DataTable>((ok, error) => ais.EmpresaCrear("Y5412345108", "ClaveEmpresa1", "Comercial Norte", dt => ok(dt), error));
         Assert.Equal("Comercial Norte", creada!.Rows[0]["EmpresaNombre"]);
-        var (abierta, _) = await Tabla((ok, error) => ais.EmpresaAbrir("Y5412345108", "ClaveEmpresa1", ok, error));
+        var (abierta, _) = await Resultado<DataTable>((ok, error) => ais.EmpresaAbrir("Y5412345108", "ClaveEmpresa1", dt => ok(dt), error));
         Assert.Equal("Y5412345108", abierta!.Rows[0]["Asignacion"]);
-        var (_, rechazo) = await Tabla((ok, error) => ais.EmpresaAbrir("Y5412345108", "Otra", ok, error));
+        var (_, rechazo) = await Resultado<DataTable>((ok, error) => ais.EmpresaAbrir("Y5412345108", "Otra", dt => ok(dt), error));
         Assert.Equal("Registro patronal o contraseña inválida", rechazo?.Message);
 
-        var (porWcf, _) = await DataSet((ok, error) => ais.LicenciasOpciones(ok, error));
-        var (porApi, _) = await DataSet((ok, error) => ais.LicenciasOpciones(c.Api, ok, error));
+        var (porWcf, _) = await Resultado<DataSet>((ok, error) => ais.LicenciasOpciones(ds => ok(ds), error));
+        var (porApi, _) = await Resultado<DataSet>((ok, error) => ais.LicenciasOpciones(c.Api, ds => ok(ds), error));
         Assert.Equal(5, porWcf!.Tables.Count);
         Assert.Equal(porWcf.Tables[4].Rows.Count, porApi!.Tables[4].Rows.Count);
 
-        var (licencias, error) = await DataSet((ok, error) => ais.LicensesGet(ok, error));
+        var (licencias, error) = await Resultado<DataSet>((ok, error) => ais.LicensesGet(ds => ok(ds), error));
         Assert.Null(licencias);
         Assert.NotNull(error);
     }
