@@ -144,7 +144,7 @@ public class HTMLStage : IDisposable
     /// </summary>
     public void StartProcessFactory()
     {
-        // The flag is set once and only Resume resets it, and only in OneTime mode. Later calls
+        // The flag is set once; in OneTime mode Resume and a task's retry reset it. Later calls
         // only enqueue. In Recurrent mode the running loop picks those tasks up, while in OneTime
         // mode they wait in Tareas.
         if (!IsProcessFactoryRunning)
@@ -177,8 +177,8 @@ public class HTMLStage : IDisposable
                     OnMessage?.Invoke(new Webflow.LogEntry() { Operacion = "HTML Stage Process Factory running", StageIdSesion = StageIdSesion, StageId = StageId, Datos = _Datos });
 
                     // OneTime dequeues and runs a single task. Success, or failure after the last
-                    // retry, finishes the stage. A retry re-enqueues the task, but no new factory
-                    // thread starts until Resume.
+                    // retry, finishes the stage. A retry re-enqueues the task and starts a new
+                    // factory thread for it.
                     if (StartMode == StartModes.OneTime)
                     {
                         //Oneime
@@ -271,15 +271,23 @@ public class HTMLStage : IDisposable
             // ActualRetry counts only requeues caused by errors. With MaxRetryTask = 3, a task
             // runs at most 4 times (1 + 3) before it lands in TareasFalladas. Requeues from Pause
             // or Cancel do not increment it.
+            bool Fallida = false;
             if (Proceso.Tarea.ActualRetry < MaxRetryTask)
             {
                 Proceso.Tarea.ActualRetry++;
                 // PushInTask sets the control state back to EnEspera and calls
                 // StartProcessFactory, so the retried task waits its turn at the back of the FIFO.
+                // In OneTime mode the factory flag is cleared first, so the retry starts. A paused
+                // stage (a logout) has already requeued the task, and Resume starts it.
+                if (StartMode == StartModes.OneTime && !Paused)
+                {
+                    IsProcessFactoryRunning = false;
+                }
                 PushInTask(Proceso.Tarea);
             }
             else
             {
+                Fallida = true;
                 TareasFalladas.Add(Proceso.Tarea);
                 TareasControl[Tarea.TaskId] = TareasTipo.Fallada;
                 if (StartMode == StartModes.OneTime && EstadoActual != State.Finished)
@@ -289,6 +297,12 @@ public class HTMLStage : IDisposable
             }
             DestruirProceso(Proceso);
             EnError(WF, Ex);
+            // A task that failed for good raises the stage's success event with no tasks, so the
+            // Webflow checks whether the run is over.
+            if (Fallida)
+            {
+                OnSuccessStage?.Invoke(this, new List<StageTask>(), OutQueueNames);
+            }
         };
         Proceso.OnLogout += OnLoggedout;
         Proceso.OnMessage += OnMessageReceived;

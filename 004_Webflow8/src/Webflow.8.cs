@@ -174,6 +174,7 @@ public class Webflow : IDisposable
     {
         HeartBeatHelper Hb = new HeartBeatHelper();
         Hb.IsLoggedIn = Logged;
+        Hb.IsActive = IsActive();
         Hb.DTStages = new DataTable();
         Hb.DTStages.Columns.Add("WebflowIdSesion", typeof(Guid));
         Hb.DTStages.Columns.Add("StageId", typeof(string));
@@ -391,7 +392,7 @@ public class Webflow : IDisposable
         }
         else
         {
-            StagesHijas = StagesConfiguration.Cast<HTMLStageConfiguration>().Where(C => C.StartMode == HTMLStageConfiguration.StartModes.OneTime && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Key == C.StageId).Select(R => R.Value).ToList().Contains(C.StageId));
+            StagesHijas = StagesConfiguration.Cast<HTMLStageConfiguration>().Where(C => C.StartMode == HTMLStageConfiguration.StartModes.OneTime && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Key == ParentStageId).Select(R => R.Value).ToList().Contains(C.StageId));
         }
 
         foreach (HTMLStageConfiguration Stage in StagesHijas)
@@ -450,8 +451,8 @@ public class Webflow : IDisposable
 
 
     /// <summary>
-    /// The success handler is replaced so that the login process is unsubscribed and disposed
-    /// before the continuation runs. A login failure goes to TerminarError.
+    /// The success handler is replaced so that the login process is unsubscribed and disposed, and
+    /// Logged is set, before the continuation runs. A login failure goes to TerminarError.
     /// </summary>
     private void Login(OnSuccess Delegado)
     {
@@ -462,6 +463,7 @@ public class Webflow : IDisposable
         {
             Login.OnMessage -= OnMesageInternal;
             Login.Dispose();
+            Logged = true;
             Delegado.Invoke(WF, Salida, TareaOrigen);
             return Salida;
         };
@@ -551,6 +553,7 @@ public class Webflow : IDisposable
     /// </summary>
     private void LoggedoutDetected()
     {
+        Logged = false;
         if (LogoutAction == WebflowLogoutType.Reset)
         {
             foreach (HTMLStage Stage in Stages.Values.Cast<HTMLStage>().Select(S => S))
@@ -711,7 +714,8 @@ public class Webflow : IDisposable
     /// <summary>
     /// The run counts as active while any chain still has a Pending stage. Each chain starts at a
     /// stage with a positive level that feeds no other stage, then steps to a stage feeding it.
-    /// Recurrent (-1) stages count as active while tasks wait in their queue.
+    /// Recurrent (-1) stages count as active while tasks wait in their queue or while they are
+    /// Pending, that is until they are cancelled, since their tasks may still be running.
     /// </summary>
     private bool IsActive()
     {
@@ -741,7 +745,7 @@ public class Webflow : IDisposable
 
         foreach (HTMLStage Stage in Stages.Values.Cast<HTMLStage>().Where(Stage => Stage.LevelId == -1))
         {
-            if (Stage.Tareas.Count > 0)
+            if (Stage.Tareas.Count > 0 || Stage.GetEstatus() == State.Pending)
             {
                 return true;
             }

@@ -15,8 +15,8 @@ namespace Webflow._8{
                     using (ZLibStream Stream = new ZLibStream(Salida, CompressionLevel.SmallestSize)){ 
                         Entrada.CopyTo(Stream);
                         Stream.Flush();
-                        return Salida.ToArray();
                     }
+                    return Salida.ToArray();
                 }
             }
         }   

@@ -8,6 +8,8 @@ namespace ContadorDigital.Tests.Webflow;
 /// Sitio de prueba en 127.0.0.1: POST /login (usuario=demo, clave=secreto) da una cookie de sesión;
 /// GET /tabla muestra la tabla a una sesión viva, o "Sesion expirada". Las primeras
 /// <see cref="TablasCaducas"/> peticiones de la tabla encuentran su sesión caducada.
+/// GET /detalle?id=N tarda <see cref="Demora"/> ms y da "Saldo de N: N0"; las primeras
+/// <see cref="DetallesFallidos"/> peticiones dan "Intente más tarde".
 /// </summary>
 public sealed class ServidorWeb : IDisposable
 {
@@ -17,6 +19,9 @@ public sealed class ServidorWeb : IDisposable
     public int TablasCaducas;
     public int Logins;
     public int PeticionesTabla;
+    public int Demora;
+    public int DetallesFallidos;
+    public int PeticionesDetalle;
 
     public ServidorWeb()
     {
@@ -36,7 +41,20 @@ public sealed class ServidorWeb : IDisposable
         {
             HttpListenerContext ctx;
             try { ctx = await _listener.GetContextAsync(); } catch { return; }
-            string cuerpo;
+            _ = Task.Run(() => Responder(ctx));
+        }
+    }
+
+    private async Task Responder(HttpListenerContext ctx)
+    {
+        string cuerpo;
+        if (ctx.Request.Url!.AbsolutePath == "/detalle")
+        {
+            await Task.Delay(Demora);
+            string id = ctx.Request.QueryString["id"];
+            cuerpo = Interlocked.Increment(ref PeticionesDetalle) <= DetallesFallidos ? "Intente más tarde" : $"<p>Saldo de {id}: {id}0</p>";
+        }
+        else
             lock (_sesiones)
             {
                 string sesion = ctx.Request.Cookies["sesion"]?.Value ?? "";
@@ -62,11 +80,10 @@ public sealed class ServidorWeb : IDisposable
                         : "<html><body>Sesion expirada, ingrese de nuevo</body></html>";
                 }
             }
-            byte[] datos = Encoding.UTF8.GetBytes(cuerpo);
-            ctx.Response.ContentType = "text/html; charset=utf-8";
-            ctx.Response.OutputStream.Write(datos);
-            ctx.Response.Close();
-        }
+        byte[] datos = Encoding.UTF8.GetBytes(cuerpo);
+        ctx.Response.ContentType = "text/html; charset=utf-8";
+        ctx.Response.OutputStream.Write(datos);
+        ctx.Response.Close();
     }
 
     public void Dispose() => _listener.Close();

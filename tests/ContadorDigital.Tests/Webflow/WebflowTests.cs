@@ -1,3 +1,4 @@
+using System.Buffers.Binary;
 using System.Data;
 using System.IO.Compression;
 using System.Net.Http.Headers;
@@ -47,24 +48,50 @@ public class WebflowTests
             new DataConnectorDataTable("Id", "Tabla"), (wf, salida, tarea) => salida, (wf, ex) => { });
     }
 
-    private static async Task<(Exception? Fin, List<StageTask> Tareas)> Correr(ServidorWeb servidor, WF8.WebflowLogoutType tipo, int creditos = 200)
+    /// <summary>
+    /// Etapa que pide /detalle?id= con el Id de la tarea y entrega una tarea con su Saldo; un
+    /// error de validación termina el proceso en su primer intento, para que la etapa reintente.
+    /// </summary>
+    private static HTMLStageConfiguration EtapaDetalle(string url, StartModes modo, Action<WF8>? alLograr = null)
+    {
+        var paso = new HTMLStepConfiguration(url + "detalle?id=", null, "GET", new HTMLValidatorSelector(new List<string> { "Saldo" }),
+            new List<HTMLDecoderRule> { new HTMLDecoderRuleExpression("Saldo", false, false, @"(?<=: )\d+") }, "detalle") { ParameterUrlAdd = "Id" };
+        var union = new HTMLJoint { StepId = "detalle", SuccessAction = new HTMLJoint.ConditionSuccess { NextAction = HTMLJoint.ConditionSuccess.ActionType.FinalizeSuccess } };
+        var proceso = new HTMLProcess.HTMLProcessConfig("Detalle", new() { paso }, new() { union }, "detalle", HTMLProcess.HTMLProcessConfig.LoggedOutType.ExitProcess, ExpresionSalida) { Retries = 1 };
+        var salida = new DataConnectorDiccionario(new()
+        {
+            new() { OriginalKey = "Id", FinalKey = "Id", IsTaskId = true },
+            new() { OriginalKey = "Saldo", FinalKey = "Saldo" }
+        });
+        return new HTMLStageConfiguration("Detalle", proceso, new List<HelperOutputConnector>(), modo, salida,
+            (wf, resultado, tarea) => { alLograr?.Invoke(wf); return resultado; }, (wf, ex) => { });
+    }
+
+    private static StageTask Tarea(string id) => new(Guid.Empty) { TaskId = id, Properties = { ["Id"] = new HTMLResponseHelper.HTMLResponseValue { Value = id } } };
+
+    private record Corrida(Exception? Fin, List<StageTask> Tareas, int Finales, WF8.HeartBeatHelper AlFinal);
+
+    private static async Task<Corrida> Correr(ServidorWeb servidor, WF8.WebflowLogoutType tipo, int creditos = 200, List<HTMLStageConfiguration>? etapas = null, List<StageTask>? iniciales = null)
     {
         var fin = new TaskCompletionSource<Exception?>(TaskCreationOptions.RunContinuationsAsynchronously);
         var tareas = new List<StageTask>();
-        var wf = new WF8(Guid.NewGuid(), ExpresionSalida, ProcesoLogin(servidor.Url), new() { EtapaTabla(servidor.Url) }, tipo, new List<StageTask>(), _Creditos: creditos);
-        wf.OnFinalize += (w, ex) => fin.TrySetResult(ex);
+        int finales = 0;
+        WF8.HeartBeatHelper? alFinal = null;
+        var wf = new WF8(Guid.NewGuid(), ExpresionSalida, ProcesoLogin(servidor.Url), etapas ?? new() { EtapaTabla(servidor.Url) }, tipo, iniciales ?? new List<StageTask>(), _Creditos: creditos);
+        wf.OnFinalize += (w, ex) => { Interlocked.Increment(ref finales); alFinal ??= w.GetHeartBeatData(); fin.TrySetResult(ex); };
         wf.OnSQLData += (w, logs, lote) => { lock (tareas) tareas.AddRange(lote); };
         wf.Ejecutar();
         var resultado = await fin.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        await Task.Delay(500);
         wf.Dispose();
-        return (resultado, tareas);
+        return new Corrida(resultado, tareas, finales, alFinal!);
     }
 
     [Fact]
     public async Task Corrida_IniciaSesionYEntregaUnaTareaPorRenglon()
     {
         using var servidor = new ServidorWeb();
-        var (fin, tareas) = await Correr(servidor, WF8.WebflowLogoutType.Continue);
+        var (fin, tareas, _, _) = await Correr(servidor, WF8.WebflowLogoutType.Continue);
 
         Assert.Null(fin);
         Assert.Equal(1, servidor.Logins);
@@ -78,7 +105,7 @@ public class WebflowTests
     public async Task SesionCaducada_PausaVuelveAIngresarYTermina(WF8.WebflowLogoutType tipo)
     {
         using var servidor = new ServidorWeb { TablasCaducas = 1 };
-        var (fin, tareas) = await Correr(servidor, tipo);
+        var (fin, tareas, _, _) = await Correr(servidor, tipo);
 
         Assert.Null(fin);
         Assert.Equal(2, servidor.Logins);
@@ -89,11 +116,59 @@ public class WebflowTests
     public async Task CreditosAgotados_TerminaLaCorridaConError()
     {
         using var servidor = new ServidorWeb();
-        var (fin, tareas) = await Correr(servidor, WF8.WebflowLogoutType.Continue, creditos: 1);
+        var (fin, tareas, _, _) = await Correr(servidor, WF8.WebflowLogoutType.Continue, creditos: 1);
 
         Assert.Equal("Creditos agotados, finalizando", fin?.Message);
         Assert.Empty(tareas);
         Assert.Equal(0, servidor.PeticionesTabla);
+    }
+
+    [Fact]
+    public async Task DosNiveles_LaEtapaAlimentadaCorreAntesDeFinalizar()
+    {
+        using var servidor = new ServidorWeb();
+        var tabla = EtapaTabla(servidor.Url);
+        tabla.OutQueueName.Add(new HelperOutputConnector("Detalle") { PropertyId = "Id", Expresionregular = "^102$" });
+        WF8.HeartBeatHelper? durante = null;
+        var (fin, tareas, finales, alFinal) = await Correr(servidor, WF8.WebflowLogoutType.Continue,
+            etapas: new() { tabla, EtapaDetalle(servidor.Url, StartModes.OneTime, wf => durante = wf.GetHeartBeatData()) });
+
+        Assert.Null(fin);
+        Assert.Equal(1, finales);
+        Assert.Equal(1, alFinal.DTStages.Select("StageId = 'Detalle'").Single()["TasksSuccess"]);
+        var detalle = tareas.Single(t => t.Properties.ContainsKey("Saldo"));
+        Assert.Equal(("102", "1020"), (detalle.TaskId, detalle.Properties["Saldo"].Value));
+        Assert.True(durante!.IsLoggedIn);
+        Assert.Equal(2, durante.DTStages.Select("StageId = 'Detalle'").Single()["LevelId"]);
+    }
+
+    [Fact]
+    public async Task Recurrente_ConPaginasLentas_FinalizaUnaVezConTodosLosResultados()
+    {
+        using var servidor = new ServidorWeb { Demora = 300 };
+        var (fin, tareas, finales, _) = await Correr(servidor, WF8.WebflowLogoutType.Continue,
+            etapas: new() { EtapaDetalle(servidor.Url, StartModes.Recurrent) }, iniciales: new() { Tarea("101"), Tarea("102"), Tarea("103") });
+
+        Assert.Null(fin);
+        Assert.Equal(1, finales);
+        Assert.Equal(new[] { "101:1010", "102:1020", "103:1030" }, tareas.Select(t => $"{t.TaskId}:{t.Properties["Saldo"].Value}").OrderBy(t => t));
+    }
+
+    [Theory]
+    [InlineData(1, 2, 1, 0)]
+    [InlineData(9, 4, 0, 1)]
+    public async Task EtapaUnica_ReintentaLaTareaYSiempreTermina(int fallidos, int peticiones, int logradas, int falladas)
+    {
+        using var servidor = new ServidorWeb { DetallesFallidos = fallidos };
+        var (fin, tareas, finales, alFinal) = await Correr(servidor, WF8.WebflowLogoutType.Continue,
+            etapas: new() { EtapaDetalle(servidor.Url, StartModes.OneTime) }, iniciales: new() { Tarea("102") });
+
+        Assert.Null(fin);
+        Assert.Equal(1, finales);
+        Assert.Equal(peticiones, servidor.PeticionesDetalle);
+        Assert.Equal(logradas, tareas.Count);
+        var etapa = alFinal.DTStages.Rows[0];
+        Assert.Equal((logradas, falladas), ((int)etapa["TasksSuccess"], (int)etapa["TasksFailed"]));
     }
 
     private static HTMLResponseHelper Respuesta(string cuerpo, int codigo = 200, string tipo = "text/html")
@@ -168,6 +243,14 @@ public class WebflowTests
 
         Assert.NotEqual(texto, cifrado);
         Assert.Equal(texto, b.DecriptarTexto(cifrado, zip));
+        if (zip)
+        {
+            byte[] datos = Encoding.UTF8.GetBytes(texto), comprimido = ZipBytes.Zip(datos);
+            uint x = 1, y = 0;
+            foreach (byte d in datos) { x = (x + d) % 65521; y = (y + x) % 65521; }
+            Assert.Equal(y << 16 | x, BinaryPrimitives.ReadUInt32BigEndian(comprimido.AsSpan(^4)));
+            Assert.Equal(datos, ZipBytes.UnZip(comprimido));
+        }
     }
 
     [Fact]
