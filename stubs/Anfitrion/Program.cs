@@ -3,17 +3,20 @@
 // MainPage's BlazorWebView host page to a browser on 127.0.0.1 and mounts its root components at their
 // selectors through Blazor Server, giving each browser session its own scope of the MauiApp's services.
 // Mirrored from MAUI, since it cannot be driven here: the web view's script becomes Blazor Server's, the
-// host page is read where the client's wwwroot is served (_content/SYSATIX/), and stopping the host
-// raises the window's Destroying, as closing the window does.
+// host page is read where the client's wwwroot is served (_content/SYSATIX/), stopping the host
+// raises the window's Destroying, as closing the window does, and the App gets a handler whose
+// "Terminate" command (Application.Quit) stops the host, as the platform's ends the program.
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Handlers;
 using SYSATIX;
 using SYSATIX.Shared.Services;
 
 var maui = MauiProgram.CreateMauiApp();
-var ventana = (Window)((IApplication)new App()).CreateWindow(null!);
+var aplicacion = new App();
+var ventana = (Window)((IApplication)aplicacion).CreateWindow(null!);
 var vista = (BlazorWebView)((ContentPage)ventana.Page!).Content;
 var raices = vista.RootComponents.ToList();
 
@@ -41,5 +44,11 @@ using (var lector = new StreamReader(app.Environment.WebRootFileProvider.GetFile
         $"<script src=\"_framework/blazor.server.js\" autostart=\"false\"></script><script>Blazor.start().then(() => {{ {montar} }});</script>");
 app.MapFallback(() => Results.Content(pagina, "text/html"));
 app.Lifetime.ApplicationStopping.Register(() => ((IWindow)ventana).Destroying());
+aplicacion.Handler = new Terminador(new CommandMapper<IApplication, IElementHandler> { ["Terminate"] = (h, a, arg) => app.Lifetime.StopApplication() });
 
 app.Run();
+
+class Terminador(CommandMapper comandos) : ElementHandler<IApplication, object>(new PropertyMapper<IApplication, Terminador>(), comandos)
+{
+    protected override object CreatePlatformElement() => new();
+}

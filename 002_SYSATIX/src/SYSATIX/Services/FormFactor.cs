@@ -14,7 +14,7 @@ namespace CD.Services;
 /// </summary>
 public class FormFactor : IFormFactor
 {
-    private static readonly string Archivo = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ContadorDigital", "dispositivo.json");
+    private static readonly string Archivo = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "ContadorDigital", "dispositivo.json");
     private static readonly object Bloqueo = new();
 
     public Central principal { get; set; }
