@@ -508,8 +508,8 @@ namespace Webflow._8
                         }
                     }
                     // When no error rule matched, or a logout path was taken, the workflow
-                    // restarts from the initial step with empty parameters. After ExitProcess this
-                    // still increments ActualRetry, but Terminar ends the loop.
+                    // restarts from the initial step with the task's own parameters. After
+                    // ExitProcess this still increments ActualRetry, but Terminar ends the loop.
                     if (!Desvio)
                     {
                         Append = Reintentar(WF);
@@ -541,14 +541,15 @@ namespace Webflow._8
             }
         }
         /// <summary>
-        /// Restarts from the initial step, uses up one attempt and returns an empty parameter set
-        /// for the restart.
+        /// Restarts from the initial step, uses up one attempt and returns the task's own
+        /// properties for the restart, or an empty parameter set when the process has no task, as
+        /// for the login; the shared step configuration may hold another task's values by now.
         /// </summary>
         private Dictionary<string, HTMLResponseHelper.HTMLResponseValue> Reintentar(Webflow WF)
         {
             ActualStep = GetStep(StepIdInit);
             ActualRetry++;
-            return new Dictionary<string, HTMLResponseHelper.HTMLResponseValue>();
+            return Tarea?.Properties ?? new Dictionary<string, HTMLResponseHelper.HTMLResponseValue>();
         }
         protected HTMLStepConfiguration? GetStep(string Id)
         {

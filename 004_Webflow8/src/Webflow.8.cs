@@ -687,8 +687,8 @@ public class Webflow : IDisposable
 
     /// <summary>
     /// Applies only to recurrent (-1) stages. Such a stage is cancelled only when every stage it
-    /// feeds is finished, or for a recurrent target has no more control tasks than achieved ones,
-    /// and its own control tasks all count as achieved.
+    /// feeds is finished, or for a recurrent target has no more control tasks than achieved and
+    /// failed ones, and its own control tasks all count as achieved or failed for good.
     /// </summary>
     private void ValidarActivoConcurrent(HTMLStage Stage) //esta función solo debe llamarse cuando va a terminar, nunca al pushear inmediatamente
     {
@@ -698,13 +698,13 @@ public class Webflow : IDisposable
             bool Terminar = true;
             foreach (HTMLStage FinalStage in StagesFinales)
             {
-                if ((FinalStage.LevelId != -1 && FinalStage.ActualState != State.Finished) || ( FinalStage.LevelId == -1 && FinalStage.TareasControl.Count >  FinalStage.TareasLogradas.Count() && FinalStage.ActualState != State.Finished))
+                if ((FinalStage.LevelId != -1 && FinalStage.ActualState != State.Finished) || ( FinalStage.LevelId == -1 && FinalStage.TareasControl.Count >  FinalStage.TareasLogradas.Count() + FinalStage.TareasFalladas.Count() && FinalStage.ActualState != State.Finished))
                 {
                     Terminar = false;
                 }
             }
 
-            if (Terminar && Stage.TareasControl.Count == Stage.TareasLogradas.Count())
+            if (Terminar && Stage.TareasControl.Count == Stage.TareasLogradas.Count() + Stage.TareasFalladas.Count())
             {
                 Stage.Cancel();
             }

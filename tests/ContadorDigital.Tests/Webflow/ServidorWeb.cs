@@ -9,7 +9,8 @@ namespace ContadorDigital.Tests.Webflow;
 /// GET /tabla muestra la tabla a una sesión viva, o "Sesion expirada". Las primeras
 /// <see cref="TablasCaducas"/> peticiones de la tabla encuentran su sesión caducada.
 /// GET /detalle?id=N tarda <see cref="Demora"/> ms y da "Saldo de N: N0"; las primeras
-/// <see cref="DetallesFallidos"/> peticiones dan "Intente más tarde".
+/// <see cref="DetallesFallidos"/> peticiones dan "Intente más tarde", y las de
+/// <see cref="DetalleInvalido"/> lo dan siempre y tardan el triple.
 /// </summary>
 public sealed class ServidorWeb : IDisposable
 {
@@ -21,6 +22,7 @@ public sealed class ServidorWeb : IDisposable
     public int PeticionesTabla;
     public int Demora;
     public int DetallesFallidos;
+    public string? DetalleInvalido;
     public int PeticionesDetalle;
 
     public ServidorWeb()
@@ -50,9 +52,9 @@ public sealed class ServidorWeb : IDisposable
         string cuerpo;
         if (ctx.Request.Url!.AbsolutePath == "/detalle")
         {
-            await Task.Delay(Demora);
             string id = ctx.Request.QueryString["id"];
-            cuerpo = Interlocked.Increment(ref PeticionesDetalle) <= DetallesFallidos ? "Intente más tarde" : $"<p>Saldo de {id}: {id}0</p>";
+            await Task.Delay(id == DetalleInvalido ? 3 * Demora : Demora);
+            cuerpo = Interlocked.Increment(ref PeticionesDetalle) <= DetallesFallidos || id == DetalleInvalido ? "Intente más tarde" : $"<p>Saldo de {id}: {id}0</p>";
         }
         else
             lock (_sesiones)

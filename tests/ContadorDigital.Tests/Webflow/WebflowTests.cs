@@ -154,6 +154,22 @@ public class WebflowTests
         Assert.Equal(new[] { "101:1010", "102:1020", "103:1030" }, tareas.Select(t => $"{t.TaskId}:{t.Properties["Saldo"].Value}").OrderBy(t => t));
     }
 
+    [Fact]
+    public async Task Recurrente_TareaQueNuncaValida_FallaSinFrenarLaCorridaNiPrestarSusValores()
+    {
+        using var servidor = new ServidorWeb { Demora = 100, DetalleInvalido = "102" };
+        var etapa = EtapaDetalle(servidor.Url, StartModes.Recurrent);
+        (etapa.MaxThreads, etapa.MaxRetryTask, etapa.ProcessConfig.Retries) = (2, 1, 2);
+        var (fin, tareas, finales, alFinal) = await Correr(servidor, WF8.WebflowLogoutType.Continue,
+            etapas: new() { etapa }, iniciales: new() { Tarea("101"), Tarea("102"), Tarea("103") });
+
+        Assert.Null(fin);
+        Assert.Equal(1, finales);
+        Assert.Equal(new[] { "101:1010", "103:1030" }, tareas.Select(t => $"{t.TaskId}:{t.Properties["Saldo"].Value}").OrderBy(t => t));
+        var detalle = alFinal.DTStages.Rows[0];
+        Assert.Equal((2, 1), ((int)detalle["TasksSuccess"], (int)detalle["TasksFailed"]));
+    }
+
     [Theory]
     [InlineData(1, 2, 1, 0)]
     [InlineData(9, 4, 0, 1)]
