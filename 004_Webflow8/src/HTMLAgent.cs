@@ -64,8 +64,19 @@ public abstract class HTMLAgent:IDisposable
         catch
         {
         }
-        // Runs a first round immediately instead of waiting one full interval for the timer.
-        new Thread(Coordinar).Start();
+        // Runs a first round immediately instead of waiting one full interval for the timer. An
+        // error in it is logged, so it does not end the process.
+        new Thread(() =>
+        {
+            try
+            {
+                Coordinar();
+            }
+            catch (Exception Ex)
+            {
+                Log(true, Ex.Message);
+            }
+        }).Start();
     }
     protected void Log(bool Err,string Texto)
     {

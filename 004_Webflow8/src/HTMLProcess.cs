@@ -179,14 +179,13 @@ namespace Webflow._8
                         {
                             if (ActualStep.Parametros.ContainsKey(Param.Key))
                             {
-                                // Value.ToString() is called on every flagged value, so a flagged
-                                // entry with a null Value throws here. Injection delegates may
-                                // return null.
-                                ActualStep.Parametros[Param.Key] = Param.Value.Value.ToString();
+                                // A flagged entry with a null Value, as an injection delegate may
+                                // return, is passed on as empty text.
+                                ActualStep.Parametros[Param.Key] = Convert.ToString(Param.Value.Value);
                             }
                             else
                             {
-                                ActualStep.Parametros.Add(Param.Key, Param.Value.Value.ToString());
+                                ActualStep.Parametros.Add(Param.Key, Convert.ToString(Param.Value.Value));
                             }
                         }
                         
@@ -425,11 +424,13 @@ namespace Webflow._8
                             OnLogout();
                         }
                         EnError(WF, new Exception(ActualError));
+                        Desvio = true;
                     }
                     else if (LoggedOutAction == HTMLProcessConfig.LoggedOutType.None && RegexLoggedOut.IsMatch(ActualError))
                     {
                         //Reiniciar
                         Append = Reintentar(WF);
+                        Desvio = true;
 
                         if (OnMessage != null)
                         {
@@ -507,9 +508,9 @@ namespace Webflow._8
                             if (Desvio) break;
                         }
                     }
-                    // When no error rule matched, or a logout path was taken, the workflow
-                    // restarts from the initial step with the task's own parameters. After
-                    // ExitProcess this still increments ActualRetry, but Terminar ends the loop.
+                    // When no error rule matched, the workflow restarts from the initial step with
+                    // the task's own parameters. A logout path has already ended the process or
+                    // restarted it, and uses up one attempt at most.
                     if (!Desvio)
                     {
                         Append = Reintentar(WF);
@@ -519,9 +520,8 @@ namespace Webflow._8
                 Thread.Sleep(50);
             }
             // Only reached with ActualRetry above Retries when attempts ran out; a loop ended by
-            // Terminar with retries left reports nothing here, since the final action already
-            // called EnExito or EnError. If attempts run out on the same pass that set Terminar,
-            // EnError is still called here.
+            // Terminar reports nothing here, since the final action already called EnExito or
+            // EnError.
             if (ActualRetry > Retries)
             {
                 if (OnMessage != null)

@@ -32,7 +32,7 @@ public class HTMLStage : IDisposable
     public bool SimulateError;
     private bool Paused = false;
     private bool Terminar = false;
-    public Dictionary<string, TareasTipo> TareasControl = new Dictionary<string, TareasTipo>();
+    public ConcurrentDictionary<string, TareasTipo> TareasControl = new ConcurrentDictionary<string, TareasTipo>();
     private State EstadoActual = State.NotStarted;
     public ConcurrentDictionary<string, HTMLProcess> Procesos = new ConcurrentDictionary<string, HTMLProcess>();
     public ConcurrentQueue<StageTask> Tareas = new ConcurrentQueue<StageTask>();
@@ -102,9 +102,9 @@ public class HTMLStage : IDisposable
         var _Datos = new Dictionary<string, string>();
         if (Tarea.TaskId == null)
         {
-            // Tasks without an id take the session Guid, so every such task in one session shares
-            // the same TaskId and the same TareasControl entry.
-            Tarea.TaskId = Tarea.WebflowIdSession.ToString();
+            // A task without an id takes the session Guid, or a new Guid once another task of this
+            // stage holds it, so that each task keeps its own TareasControl and Procesos entry.
+            Tarea.TaskId = TareasControl.ContainsKey(Tarea.WebflowIdSession.ToString()) ? Guid.NewGuid().ToString() : Tarea.WebflowIdSession.ToString();
         }
         _Datos.Add("Tarea", Tarea.TaskId);
         foreach (var Prop in Tarea.Properties)
@@ -130,7 +130,7 @@ public class HTMLStage : IDisposable
         }
         else
         {
-            TareasControl.Add(Tarea.TaskId, TareasTipo.EnEspera);
+            TareasControl.TryAdd(Tarea.TaskId, TareasTipo.EnEspera);
         }
 
         Tareas.Enqueue(Tarea);
@@ -200,7 +200,7 @@ public class HTMLStage : IDisposable
                             Thread.Sleep(100);
                         }
                         // A Recurrent stage becomes Finished only once Terminar is set, which
-                        // happens only in Cancel.
+                        // happens in Cancel and Dispose.
                         EstadoActual = State.Finished;
                     }
 
@@ -270,7 +270,9 @@ public class HTMLStage : IDisposable
         {
             // ActualRetry counts only requeues caused by errors. With MaxRetryTask = 3, a task
             // runs at most 4 times (1 + 3) before it lands in TareasFalladas. Requeues from Pause
-            // or Cancel do not increment it.
+            // or Cancel do not increment it. The process leaves Procesos first, so a requeued task
+            // that starts at once can register under its TaskId.
+            DestruirProceso(Proceso);
             bool Fallida = false;
             if (Proceso.Tarea.ActualRetry < MaxRetryTask)
             {
@@ -295,7 +297,6 @@ public class HTMLStage : IDisposable
                     EstadoActual = State.Finished;
                 }
             }
-            DestruirProceso(Proceso);
             EnError(WF, Ex);
             // A task that failed for good raises the stage's success event with no tasks, so the
             // Webflow checks whether the run is over.
@@ -428,7 +429,8 @@ public class HTMLStage : IDisposable
     public void Dispose()
     {
         // Pause pushes running tasks back into the queue, and the Clear that follows drops them.
-        // After Dispose no task is left queued or running.
+        // After Dispose no task is left queued or running, and Terminar ends a Recurrent factory.
+        Terminar = true;
         Pause();
         Tareas.Clear();
         while (Procesos.Count > 0)

@@ -133,7 +133,7 @@ namespace Webflow._8
                             LlenarEncabezados(requestMessage, Encabezados);
                             Respuesta.LogEntrie.Headers = string.Join(";", ((IEnumerable)Encabezados).Cast<KeyValuePair<string, string>>().Select(x => string.Format("{0}:{1}", x.Key, x.Value)));
                             Respuesta.LogEntrie.Values = "";
-                            var Response = await client.SendAsync(requestMessage);
+                            using var Response = await client.SendAsync(requestMessage);
                             Respuesta.Bytes = await Response.Content.ReadAsByteArrayAsync();
                             if (SleepTimeMS > 0)
                             {
@@ -172,9 +172,8 @@ namespace Webflow._8
                                 Respuesta.LogEntrie.HTML = Respuesta.RespuestaString();
                             }
                             catch (Exception) { }
-                            // Throws when the response had no Content-Type, which lands in the
-                            // general catch and marks the step as failed.
-                            Respuesta.LogEntrie.ResponseContenttype = Respuesta.ResponseContentType.MediaType;
+                            // A response without Content-Type, such as an empty body, leaves it null.
+                            Respuesta.LogEntrie.ResponseContenttype = Respuesta.ResponseContentType?.MediaType;
                         }
                         break;
                     case "POST":
@@ -193,7 +192,7 @@ namespace Webflow._8
                             // Repeats the filter used for the form body so the logged values match
                             // exactly what was posted; keep both expressions in step.
                             Respuesta.LogEntrie.Values = string.Join(";", ((IEnumerable)Valores).Cast<HTMLValueCollection>().Where(E => ((E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor]) != "" && E.Opcional) || !E.Opcional).Select(E => string.Format("{0}:{1}", E.Encabezado, (E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor]))));
-                            var Response = await client.SendAsync(requestMessage);
+                            using var Response = await client.SendAsync(requestMessage);
                             Respuesta.Bytes = await Response.Content.ReadAsByteArrayAsync();
                             if (SleepTimeMS > 0)
                             {
@@ -220,7 +219,7 @@ namespace Webflow._8
                             }
                             Respuesta.LogEntrie.ResponseCode = (int)Response.StatusCode;
                             Respuesta.LogEntrie.HTML = Respuesta.RespuestaString();
-                            Respuesta.LogEntrie.ResponseContenttype = Respuesta.ResponseContentType.MediaType;
+                            Respuesta.LogEntrie.ResponseContenttype = Respuesta.ResponseContentType?.MediaType;
                         }
                         break;
                 }

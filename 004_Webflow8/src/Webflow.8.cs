@@ -686,9 +686,10 @@ public class Webflow : IDisposable
     }
 
     /// <summary>
-    /// Applies only to recurrent (-1) stages. Such a stage is cancelled only when every stage it
-    /// feeds is finished, or for a recurrent target has no more control tasks than achieved and
-    /// failed ones, and its own control tasks all count as achieved or failed for good.
+    /// Applies only to recurrent (-1) stages. Such a stage is cancelled only when every stage
+    /// feeding it is finished, or for a recurrent feeder has no more control tasks than achieved
+    /// and failed ones, so that no more tasks can reach it, and its own control tasks all count as
+    /// achieved or failed for good.
     /// </summary>
     private void ValidarActivoConcurrent(HTMLStage Stage) //esta función solo debe llamarse cuando va a terminar, nunca al pushear inmediatamente
     {

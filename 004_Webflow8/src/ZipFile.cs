@@ -30,7 +30,10 @@ namespace Webflow._8{
             {
                 using (var Archive = new ZipArchive(MsInput, ZipArchiveMode.Read))
                 {
-                    Archive.GetEntry(Entry).Open().CopyTo(Respuesta);
+                    using (var Entrada = Archive.GetEntry(Entry).Open())
+                    {
+                        Entrada.CopyTo(Respuesta);
+                    }
                 }
             }
             return Respuesta;

@@ -87,11 +87,12 @@ namespace Webflow._8.Validators{
         }
 
         /// <summary>
-        /// Only the media type is compared, so parameters such as charset are ignored.
+        /// Only the media type is compared, so parameters such as charset are ignored; a response
+        /// without Content-Type is not valid.
         /// </summary>
         public override bool EsValido(HTMLResponseHelper Respuesta)
         {
-            bool HayCoincidencias = Respuesta.ResponseContentType.MediaType == ContentType.MediaType;
+            bool HayCoincidencias = Respuesta.ResponseContentType?.MediaType == ContentType.MediaType;
             return HayCoincidencias;
         }
     }

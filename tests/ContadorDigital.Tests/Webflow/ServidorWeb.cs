@@ -10,7 +10,9 @@ namespace ContadorDigital.Tests.Webflow;
 /// <see cref="TablasCaducas"/> peticiones de la tabla encuentran su sesión caducada.
 /// GET /detalle?id=N tarda <see cref="Demora"/> ms y da "Saldo de N: N0"; las primeras
 /// <see cref="DetallesFallidos"/> peticiones dan "Intente más tarde", y las de
-/// <see cref="DetalleInvalido"/> lo dan siempre y tardan el triple.
+/// <see cref="DetalleInvalido"/> lo dan siempre y tardan el triple. Las primeras
+/// <see cref="DetallesCaducos"/> dan "Sesion expirada". Con <see cref="SinTipo"/> ninguna respuesta
+/// lleva Content-Type.
 /// </summary>
 public sealed class ServidorWeb : IDisposable
 {
@@ -24,6 +26,8 @@ public sealed class ServidorWeb : IDisposable
     public int DetallesFallidos;
     public string? DetalleInvalido;
     public int PeticionesDetalle;
+    public int DetallesCaducos;
+    public bool SinTipo;
 
     public ServidorWeb()
     {
@@ -54,7 +58,8 @@ public sealed class ServidorWeb : IDisposable
         {
             string id = ctx.Request.QueryString["id"];
             await Task.Delay(id == DetalleInvalido ? 3 * Demora : Demora);
-            cuerpo = Interlocked.Increment(ref PeticionesDetalle) <= DetallesFallidos || id == DetalleInvalido ? "Intente más tarde" : $"<p>Saldo de {id}: {id}0</p>";
+            int n = Interlocked.Increment(ref PeticionesDetalle);
+            cuerpo = n <= DetallesCaducos ? "Sesion expirada" : n <= DetallesFallidos || id == DetalleInvalido ? "Intente más tarde" : $"<p>Saldo de {id}: {id}0</p>";
         }
         else
             lock (_sesiones)
@@ -83,7 +88,8 @@ public sealed class ServidorWeb : IDisposable
                 }
             }
         byte[] datos = Encoding.UTF8.GetBytes(cuerpo);
-        ctx.Response.ContentType = "text/html; charset=utf-8";
+        if (!SinTipo)
+            ctx.Response.ContentType = "text/html; charset=utf-8";
         ctx.Response.OutputStream.Write(datos);
         ctx.Response.Close();
     }

@@ -87,10 +87,12 @@ public class WebflowTests
         return new Corrida(resultado, tareas, finales, alFinal!);
     }
 
-    [Fact]
-    public async Task Corrida_IniciaSesionYEntregaUnaTareaPorRenglon()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task Corrida_IniciaSesionYEntregaUnaTareaPorRenglon(bool sinTipo)
     {
-        using var servidor = new ServidorWeb();
+        using var servidor = new ServidorWeb { SinTipo = sinTipo };
         var (fin, tareas, _, _) = await Correr(servidor, WF8.WebflowLogoutType.Continue);
 
         Assert.Null(fin);
@@ -142,12 +144,16 @@ public class WebflowTests
         Assert.Equal(2, durante.DTStages.Select("StageId = 'Detalle'").Single()["LevelId"]);
     }
 
-    [Fact]
-    public async Task Recurrente_ConPaginasLentas_FinalizaUnaVezConTodosLosResultados()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task Recurrente_ConPaginasLentas_FinalizaUnaVezConTodosLosResultados(bool conId)
     {
         using var servidor = new ServidorWeb { Demora = 300 };
+        var iniciales = new List<StageTask> { Tarea("101"), Tarea("102"), Tarea("103") };
+        iniciales.ForEach(t => t.TaskId = conId ? t.TaskId : null);
         var (fin, tareas, finales, _) = await Correr(servidor, WF8.WebflowLogoutType.Continue,
-            etapas: new() { EtapaDetalle(servidor.Url, StartModes.Recurrent) }, iniciales: new() { Tarea("101"), Tarea("102"), Tarea("103") });
+            etapas: new() { EtapaDetalle(servidor.Url, StartModes.Recurrent) }, iniciales: iniciales);
 
         Assert.Null(fin);
         Assert.Equal(1, finales);
@@ -170,21 +176,64 @@ public class WebflowTests
         Assert.Equal((2, 1), ((int)detalle["TasksSuccess"], (int)detalle["TasksFailed"]));
     }
 
+    /// <summary>
+    /// Con <paramref name="caducos"/>, el proceso no sale al caducar la sesión (None) y tiene dos
+    /// intentos propios, sin reintentos de la etapa: una sesión caducada gasta uno solo. La tarea
+    /// lleva además una propiedad sin valor.
+    /// </summary>
     [Theory]
-    [InlineData(1, 2, 1, 0)]
-    [InlineData(9, 4, 0, 1)]
-    public async Task EtapaUnica_ReintentaLaTareaYSiempreTermina(int fallidos, int peticiones, int logradas, int falladas)
+    [InlineData(1, 0, 2, 1, 0)]
+    [InlineData(9, 0, 4, 0, 1)]
+    [InlineData(0, 1, 2, 1, 0)]
+    public async Task EtapaUnica_ReintentaLaTareaYSiempreTermina(int fallidos, int caducos, int peticiones, int logradas, int falladas)
     {
-        using var servidor = new ServidorWeb { DetallesFallidos = fallidos };
+        using var servidor = new ServidorWeb { DetallesFallidos = fallidos, DetallesCaducos = caducos };
+        var etapa = EtapaDetalle(servidor.Url, StartModes.OneTime);
+        if (caducos > 0)
+            (etapa.ProcessConfig.LoggedOutAction, etapa.ProcessConfig.Retries, etapa.MaxRetryTask) = (HTMLProcess.HTMLProcessConfig.LoggedOutType.None, 2, 0);
+        var tarea = Tarea("102");
+        tarea.Properties["Nota"] = new HTMLResponseHelper.HTMLResponseValue();
         var (fin, tareas, finales, alFinal) = await Correr(servidor, WF8.WebflowLogoutType.Continue,
-            etapas: new() { EtapaDetalle(servidor.Url, StartModes.OneTime) }, iniciales: new() { Tarea("102") });
+            etapas: new() { etapa }, iniciales: new() { tarea });
 
         Assert.Null(fin);
         Assert.Equal(1, finales);
         Assert.Equal(peticiones, servidor.PeticionesDetalle);
         Assert.Equal(logradas, tareas.Count);
-        var etapa = alFinal.DTStages.Rows[0];
-        Assert.Equal((logradas, falladas), ((int)etapa["TasksSuccess"], (int)etapa["TasksFailed"]));
+        var fila = alFinal.DTStages.Rows[0];
+        Assert.Equal((logradas, falladas), ((int)fila["TasksSuccess"], (int)fila["TasksFailed"]));
+    }
+
+    [Fact]
+    public async Task Recurrente_AlDesecharLaCorrida_SuEtapaTermina()
+    {
+        using var servidor = new ServidorWeb { Demora = 3000 };
+        var wf = new WF8(Guid.NewGuid(), ExpresionSalida, ProcesoLogin(servidor.Url), new() { EtapaDetalle(servidor.Url, StartModes.Recurrent) }, WF8.WebflowLogoutType.Continue, new() { Tarea("101") });
+        wf.Ejecutar();
+        await Task.Delay(1000);
+        wf.Dispose();
+        await Task.Delay(500);
+
+        Assert.Equal("Finished", wf.GetHeartBeatData().DTStages.Rows[0]["Status"]);
+    }
+
+    private sealed class AgenteSinServidor() : HTMLAgent("AgenteSinServidor", 30, 0)
+    {
+        protected override DataSet SolicitarTareas(int ClusterId, int NodoId, int Seats) => throw new InvalidOperationException("Servidor de tareas inaccesible");
+        protected override WF8 WFFactory(Guid WebFlowIdSession, DataSet Datos, StageTask Tarea) => throw new NotSupportedException();
+        protected override HelperConfig LoadConfig(string Cluster) => new() { Seats = 1 };
+        public override void ReportarHeartBeat(int ClusterId, int NodoId, DataTable HeartBeatData) { }
+        public override void ReportarLog(Guid WebflowIdSession, DataSet Log) { }
+    }
+
+    [Fact]
+    public async Task Agente_PrimeraRondaFallida_QuedaEnSuRegistro()
+    {
+        File.Delete("AgenteSinServidor_log.txt");
+        using (new AgenteSinServidor())
+            await Task.Delay(1000);
+
+        Assert.Contains("ERROR Servidor de tareas inaccesible", File.ReadAllText("AgenteSinServidor_log.txt"));
     }
 
     private static HTMLResponseHelper Respuesta(string cuerpo, int codigo = 200, string tipo = "text/html")
