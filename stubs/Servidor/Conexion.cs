@@ -49,12 +49,15 @@ public partial class ServidorLocal
         byte[] datos = Convert.FromBase64String(lite._data);
         byte[] json = lite._operacion switch
         {
-            Operaciones.HandShake or Operaciones.ActualizarSeguridad => _rsa.Decrypt(_fijo.Decriptar(datos, true), RSAEncryptionPadding.Pkcs1),
+            Operaciones.HandShake or Operaciones.ActualizarSeguridad => DescifrarRsa(_fijo.Decriptar(datos, true)),
             Operaciones.EnviarLogs => sesion.Llave.Decriptar(datos, true),
-            _ => _rsa.Decrypt(sesion.Llave.Decriptar(datos, true), RSAEncryptionPadding.Pkcs1)
+            _ => DescifrarRsa(sesion.Llave.Decriptar(datos, true))
         };
         return SerializadorJSON.DeSerializar<HSeguridadMensaje>(Encoding.UTF8.GetString(json))!;
     }
+
+    /// <summary>El cliente cifra con RSA bloque por bloque; cada bloque cifrado mide lo que la llave.</summary>
+    private byte[] DescifrarRsa(byte[] datos) => datos.Chunk(_rsa.KeySize / 8).SelectMany(bloque => _rsa.Decrypt(bloque, RSAEncryptionPadding.Pkcs1)).ToArray();
 
     private async Task Procesar(Sesion sesion, HSeguridadMensaje mensaje)
     {

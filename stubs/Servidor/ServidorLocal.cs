@@ -13,8 +13,8 @@ public partial class ServidorLocal
 {
     public WebApplication App { get; private set; }
     public TextWriter Consola { get; private set; }
-    /// <summary>Llave RSA del servidor; 4096 bits porque el cliente cifra con ella mensajes de unos 270 bytes.</summary>
-    private readonly RSA _rsa = RSA.Create(4096);
+    /// <summary>Llave RSA del servidor.</summary>
+    private readonly RSA _rsa = RSA.Create(2048);
     private readonly Crypto _fijo = new(Crypto.Tipo.AES, StaticValues.Valor("CD_FIXED_KEY", ""), StaticValues.Valor("CD_FIXED_IV", ""));
     private readonly Crypto _token = new(Crypto.Tipo.AES, StaticValues.Valor("CD_TOKEN_KEY", ""), StaticValues.Valor("CD_TOKEN_IV", ""));
     private readonly JObject _datos;

@@ -190,7 +190,7 @@ namespace TELNEVEX
             {
                 System.ServiceModel.Channels.CustomBinding result = new System.ServiceModel.Channels.CustomBinding();
                 result.Elements.Add(new System.ServiceModel.Channels.BinaryMessageEncodingBindingElement());
-                System.ServiceModel.Channels.HttpTransportBindingElement httpBindingElement = new System.ServiceModel.Channels.HttpTransportBindingElement();
+                System.ServiceModel.Channels.HttpTransportBindingElement httpBindingElement = GetEndpointAddress(endpointConfiguration).Uri.Scheme == System.Uri.UriSchemeHttps ? new System.ServiceModel.Channels.HttpsTransportBindingElement() : new System.ServiceModel.Channels.HttpTransportBindingElement();
                 httpBindingElement.AllowCookies = true;
                 httpBindingElement.MaxBufferSize = int.MaxValue;
                 httpBindingElement.MaxReceivedMessageSize = 2147483647;
@@ -204,7 +204,7 @@ namespace TELNEVEX
         {
             if ((endpointConfiguration == EndpointConfiguration.CustomBinding_AIS))
             {
-                return new System.ServiceModel.EndpointAddress(SYSATIX.Shared.StaticValues.Valor("CD_AIS_SVC", "http://w.sample-host.example/Servicios/AIS.svc"));
+                return new System.ServiceModel.EndpointAddress(SYSATIX.Shared.StaticValues.Valor("CD_AIS_SVC", "https://w.sample-host.example/Servicios/AIS.svc"));
             }
             throw new System.InvalidOperationException(string.Format("No se pudo encontrar un punto de conexión con el nombre \"{0}\".", endpointConfiguration));
         }

@@ -121,6 +121,7 @@ public class ComponentesTests
         var tabla = HLogEvento.GenerarDT();
 
         evento.ToDataRow(ref tabla, principal);
+        new HLogEvento(HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Detalle, "WebSocket", "Iniciar WSConnect", null!, principal).ToDataRow(ref tabla, principal);
 
         Assert.Equal(HLogEvento.EventosSeveridad.Hito, evento.Severidad);
         var campos = evento.ToString().Split('|');
@@ -128,7 +129,7 @@ public class ComponentesTests
         Assert.Equal(principal._dispositivo.IdSesion.ToString(), campos[0]);
         Assert.Equal(("Navegacion", "Hito", "Navegacion", "Empresas; Resumen"), (campos[4], campos[5], campos[7], campos[8]));
         Assert.Equal(DBNull.Value, tabla.Rows[0]["UsuarioId"]);
-        Assert.Equal("Empresas|Resumen", tabla.Rows[0]["Datos"]);
+        Assert.Equal(("Empresas|Resumen", ""), (tabla.Rows[0]["Datos"], tabla.Rows[1]["Datos"]));
     }
 
     [Fact]

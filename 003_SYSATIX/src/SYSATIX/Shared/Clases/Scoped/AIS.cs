@@ -24,7 +24,8 @@ namespace SYSATIX.Shared.Clases.Scoped
 			get { return _empresaActiva; }
 			set 
 			{
-				_principal.Log(value.Asignacion, HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Detalle, "AIS", "Empresa abierta");
+				if (value != null)
+					_principal.Log(value.Asignacion, HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Detalle, "AIS", "Empresa abierta");
                 _empresaActiva = value; 
 			}
 		}

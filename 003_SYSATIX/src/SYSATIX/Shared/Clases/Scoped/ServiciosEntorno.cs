@@ -22,7 +22,7 @@ namespace SYSATIX.Shared.Clases.Scoped
             return q;
         }
 
-        public static async void Login(
+        public static void Login(
             Central principal,
             SYSATIX.Shared.Services.IFormFactor formFactor,
             string usuario, string password,

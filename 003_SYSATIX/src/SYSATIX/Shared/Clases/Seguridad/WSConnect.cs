@@ -113,10 +113,9 @@ namespace SYSATIX.Shared.Clases.Seguridad
             _conexion = new ClientWebSocket();
             _actualRetry++;
 
-            var cts = new CancellationTokenSource(TimeSpan.FromSeconds(_timeoutSeconds));
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(_timeoutSeconds));
             try
             {
-                _actualRetry++;
                 await _conexion.ConnectAsync(new Uri(_wsServer), cts.Token);
                 LogConnect(HLogEvento.EventosTipo.Informacion, HLogEvento.EventosSeveridad.Hito, "WebSocket", "Conexión WebSocket");
                 _actualRetry = 0; //Reset Reintentos
@@ -132,6 +131,7 @@ namespace SYSATIX.Shared.Clases.Seguridad
             catch (Exception ex)
             {
                 LogConnect(ex, HLogEvento.EventosSeveridad.Critico, "WebSocket", "Conexión WebSocket", new() { $"intento {_actualRetry}" });
+                _conexion.Dispose();
                 if (_actualRetry >= _maxRetries)
                 {
                     ConnectionFailedFinal?.Invoke(ex, "Error al establecer conexión con servidor de seguridad");

@@ -230,7 +230,11 @@ namespace SYSATIX.Shared.Controles.AIS
                     await Task.Delay(400);
                     InvokeAsync(() =>
                     {
-                        AbrirEmpresa();
+                        // A second Enter while the company is being opened starts nothing.
+                        if (!Bloquear)
+                        {
+                            AbrirEmpresa();
+                        }
                     });
                 });
             }

@@ -327,6 +327,8 @@ namespace SYSATIX.Shared.Controles.Globales
                 });
             }, (Exception ex) =>
             {
+                // The error is shown on the sign-in form, where it is rendered.
+                Visual = EstadoVisual.Login;
                 _strErrorLogin = ex.Message;
                 InvokeAsync(() =>
                 {

@@ -245,7 +245,7 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
             row["Severidad"] = Convert.ToInt32(Severidad);
             row["Operacion"] = Operacion;
             // Here Datos is joined with "|", while ToString uses "; ".
-            row["Datos"] = string.Join("|", Datos!);
+            row["Datos"] = string.Join("|", Datos ?? new List<string>());
             row["IdSesion"] = principal._dispositivo.IdSesion;
             row["ProcessId"] = ProcessId;
             row["Version"] = principal._version;

@@ -57,8 +57,9 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
         {
             var data = Encoding.UTF8.GetBytes(SerializadorJSON.Serializar(this)!);
             // The RSA layer comes first, using PKCS#1 v1.5 padding because the flag is false. RSA
-            // can only encrypt a small block, so a large JSON payload makes this call throw.
-            byte[] miDataEncriptada = RSA.Encrypt(data, false);
+            // can only encrypt a small block, so a larger JSON payload is encrypted block by block
+            // (key size in bytes less the 11 bytes of padding) and the blocks are joined.
+            byte[] miDataEncriptada = data.Chunk(RSA.KeySize / 8 - 11).SelectMany(bloque => RSA.Encrypt(bloque, false)).ToArray();
             var cryptodata = crypto.Encriptar(miDataEncriptada, true);
             return cryptodata;
 
