@@ -7,4 +7,9 @@ namespace SYSATIX.Shared.Clases.Tipos.Seguridad
     /// client.
     /// </summary>
     public delegate void dConnectedFailed(Exception ex, string mensajeCliente);
+
+    /// <summary>
+    /// Reports the new connection state, true when connected.
+    /// </summary>
+    public delegate void dConnected(bool conectado);
 }
