@@ -43,7 +43,7 @@ public class CookieHelper
         {
             // Any fragment without '=' or whose text mentions path, domain, httponly or expires is
             // dropped, including a real cookie whose name or value contains those words.
-            foreach (string C in S.Split(",".ToCharArray()).Cast<string>().Where(P => P.Contains("=") && !P.ToLower().Contains("path") && !P.ToLower().Contains("domain") && !P.ToLower().Contains("httponly") && !P.ToLower().Contains("expires")))
+            foreach (string C in S.Split(",".ToCharArray()).Where(P => P.Contains("=") && !P.ToLower().Contains("path") && !P.ToLower().Contains("domain") && !P.ToLower().Contains("httponly") && !P.ToLower().Contains("expires")))
             {
                 string Clave = C.Split("=".ToCharArray())[0].Trim();
                 string Value = C.Substring(C.IndexOf("=") + 1).Split(",".ToCharArray())[0].Trim();
@@ -65,7 +65,7 @@ public class CookieHelper
             {
                 // Joined with ';' and no space, e.g. a=1;b=2; enumeration order of the dictionary
                 // is not guaranteed.
-                Result = string.Join(";", Cookies.Cast<KeyValuePair<string, string>>().Select(C => string.Format("{0}={1}", C.Key, C.Value)));
+                Result = string.Join(";", Cookies.Select(C => string.Format("{0}={1}", C.Key, C.Value)));
             }
         }
         catch (Exception) { }

@@ -92,7 +92,7 @@ public abstract class HTMLAgent:IDisposable
     {
         try
         {
-            File.AppendAllLines(LogPath,Texto.Cast<string>().Select(T=>$"{DateTime.Now.Date.ToShortDateString()} {DateTime.Now.ToShortTimeString()} {(!Err?"INFO":"ERROR")} {T}"));
+            File.AppendAllLines(LogPath,Texto.Select(T=>$"{DateTime.Now.Date.ToShortDateString()} {DateTime.Now.ToShortTimeString()} {(!Err?"INFO":"ERROR")} {T}"));
         }
         catch
         {
@@ -166,7 +166,7 @@ public abstract class HTMLAgent:IDisposable
     {
         DataTable TablaHeartBeat=HearBeatDTSchema();
         Log(false,"Preparando datos heartbeat");
-        var COncurrentData=new List<DataTable>();
+        var ConcurrentData=new List<DataTable>();
         // Only the collection is locked while gathering tables; rows are copied afterwards outside
         // the lock.
         lock (Webflows)
@@ -174,10 +174,10 @@ public abstract class HTMLAgent:IDisposable
             foreach (var W in Webflows.Values)
             {
                 var Data=W.GetHeartBeatData();
-                COncurrentData.Add(Data.DTStages);
+                ConcurrentData.Add(Data.DTStages);
             }
         }
-        foreach (var Concurrent in COncurrentData)
+        foreach (var Concurrent in ConcurrentData)
         {
             foreach (DataRow Data in Concurrent.Rows)
             {

@@ -258,8 +258,6 @@ namespace Webflow._8
                 Log.Datos = Datos;
 
 
-                Dictionary<string, string> Datos2 = new Dictionary<string, string>();
-                Datos2.Add("URL", Step.LogEntrie.Url);
                 if (OnMessage != null)
                 {
                     OnMessage(Log);
@@ -553,11 +551,11 @@ namespace Webflow._8
         }
         protected HTMLStepConfiguration? GetStep(string Id)
         {
-            return Pasos.Cast<HTMLStepConfiguration>().Where(S => S.Id == Id).FirstOrDefault();
+            return Pasos.Where(S => S.Id == Id).FirstOrDefault();
         }
         protected HTMLJoint? GetJoint(string StepId)
         {
-            return Uniones.Cast<HTMLJoint>().Where(S => S.StepId == StepId).FirstOrDefault();
+            return Uniones.Where(S => S.StepId == StepId).FirstOrDefault();
         }
         /// <summary>
         /// Sets only the stop flag; a step in progress still finishes before the loop ends.

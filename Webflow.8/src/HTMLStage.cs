@@ -397,10 +397,9 @@ public class HTMLStage : IDisposable
     {
         OnMessage?.Invoke(new Webflow.LogEntry() { Operacion = "HTML Stage destruir proceso", StageIdSesion = StageIdSesion, StageId = StageId, ProcessId = Proceso.ProcessId, ProcessIdSesion = Proceso.ProcessIdSesion });
 
-        HTMLProcess Procesox;
         // Removal is by TaskId. Terminar is set and the handlers are unhooked before Dispose, so a
         // disposed process raises no more logs or logout pauses into this stage.
-        Procesos.TryRemove(Proceso.Tarea.TaskId, out Procesox);
+        Procesos.TryRemove(Proceso.Tarea.TaskId, out _);
         Proceso.Terminar = true;
         Proceso.OnLogout -= OnLoggedout;
         Proceso.OnMessage -= OnMessageReceived;
@@ -570,7 +569,7 @@ public class HTMLStage : IDisposable
                 Definicion = _Definicion;
                 // Exactly one field must be marked IsTaskId. That value becomes the new task's
                 // TaskId and also stays among its properties.
-                if (Definicion.Cast<Helper>().Where(H => H.IsTaskId == true).Count() != 1)
+                if (Definicion.Where(H => H.IsTaskId == true).Count() != 1)
                 {
                     throw new Exception("La definiciónd debe contener un campo TaskId, y sólo uno.");
                 }

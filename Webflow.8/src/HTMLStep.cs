@@ -113,9 +113,9 @@ namespace Webflow._8
             Respuesta.LogEntrie.StepId = Id;
             Respuesta.LogEntrie.Url = URL;
             DateTime MarcaInicial = DateTime.Now;
-            // new Guid() is the all-zero Guid and marks "no client was obtained"; timing is
-            // reported only when ExponerCliente returned a different key.
-            Guid IdHelper = new Guid();
+            // Guid.Empty marks "no client was obtained"; timing is reported only when
+            // ExponerCliente returned a different key.
+            Guid IdHelper = Guid.Empty;
             try
             {
                 var clientedata = WF.ExponerCliente(this);
@@ -131,7 +131,7 @@ namespace Webflow._8
                             // through the general catch.
                             var Encabezados = CalcularEncabezados(WF);
                             LlenarEncabezados(requestMessage, Encabezados);
-                            Respuesta.LogEntrie.Headers = string.Join(";", ((IEnumerable)Encabezados).Cast<KeyValuePair<string, string>>().Select(x => string.Format("{0}:{1}", x.Key, x.Value)));
+                            Respuesta.LogEntrie.Headers = string.Join(";", Encabezados.Select(x => string.Format("{0}:{1}", x.Key, x.Value)));
                             Respuesta.LogEntrie.Values = "";
                             using var Response = await client.SendAsync(requestMessage);
                             Respuesta.Bytes = await Response.Content.ReadAsByteArrayAsync();
@@ -144,7 +144,7 @@ namespace Webflow._8
                             // Bytes are decompressed before validation and decoding so both always
                             // see the plain body, whatever the Content-Encoding was.
                             Respuesta.Bytes = Descomprimir(Respuesta.Bytes);
-                            Respuesta.ResponseCode = ((int)Response.StatusCode);
+                            Respuesta.ResponseCode = (int)Response.StatusCode;
                             Respuesta.ResponseContentType = Response.Content.Headers.ContentType;
                             foreach (var header in Response.Headers.AsEnumerable())
                             {
@@ -183,15 +183,15 @@ namespace Webflow._8
                             // An optional value is sent only when its resolved text is non-empty;
                             // a required value is always sent, even when empty. A Variable value
                             // whose name is missing from Parametros throws KeyNotFoundException.
-                            var COntenido = new FormUrlEncodedContent(from E in ((IEnumerable)Valores).Cast<HTMLValueCollection>() where ((E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor]) != "" && E.Opcional) || !E.Opcional select new KeyValuePair<string, string>(E.Encabezado, (E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor])));
+                            var Contenido = new FormUrlEncodedContent(from E in Valores where ((E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor]) != "" && E.Opcional) || !E.Opcional select new KeyValuePair<string, string>(E.Encabezado, (E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor])));
                             // Content must be assigned before LlenarEncabezados, because a
                             // Content-Type header is written onto requestMessage.Content.Headers.
-                            requestMessage.Content = COntenido;
+                            requestMessage.Content = Contenido;
                             LlenarEncabezados(requestMessage, Encabezados);
-                            Respuesta.LogEntrie.Headers = string.Join(";", ((IEnumerable)Encabezados).Cast<KeyValuePair<string, string>>().Select(x => string.Format("{0}:{1}", x.Key, x.Value)));
+                            Respuesta.LogEntrie.Headers = string.Join(";", Encabezados.Select(x => string.Format("{0}:{1}", x.Key, x.Value)));
                             // Repeats the filter used for the form body so the logged values match
                             // exactly what was posted; keep both expressions in step.
-                            Respuesta.LogEntrie.Values = string.Join(";", ((IEnumerable)Valores).Cast<HTMLValueCollection>().Where(E => ((E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor]) != "" && E.Opcional) || !E.Opcional).Select(E => string.Format("{0}:{1}", E.Encabezado, (E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor]))));
+                            Respuesta.LogEntrie.Values = string.Join(";", Valores.Where(E => ((E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor]) != "" && E.Opcional) || !E.Opcional).Select(E => string.Format("{0}:{1}", E.Encabezado, (E.TipoValor == HTMLValueCollection.Tipo.Fijo ? E.Valor : Parametros[E.Valor]))));
                             using var Response = await client.SendAsync(requestMessage);
                             Respuesta.Bytes = await Response.Content.ReadAsByteArrayAsync();
                             if (SleepTimeMS > 0)
@@ -199,7 +199,7 @@ namespace Webflow._8
                                 Thread.Sleep(SleepTimeMS);
                             }
                             Respuesta.Bytes = Descomprimir(Respuesta.Bytes);
-                            Respuesta.ResponseCode = ((int)Response.StatusCode);
+                            Respuesta.ResponseCode = (int)Response.StatusCode;
                             Respuesta.ResponseContentType = Response.Content.Headers.ContentType;
                             foreach (var header in Response.Headers.AsEnumerable())
                             {
@@ -208,7 +208,6 @@ namespace Webflow._8
                             Respuesta.Succeeded = Validador.EsValido(Respuesta);
                             Respuesta.LogEntrie.Success = Respuesta.Succeeded;
                             var Datos = Decodificador.CalcularRespuesta(Respuesta);
-                            var Cantidad = Datos.Count;
                             foreach (KeyValuePair<string, HTMLResponseHelper.HTMLResponseValue> Dato in Datos)
                             {
                                 Respuesta.RespuestaDecoded.Add(Dato.Key, Dato.Value);
@@ -225,7 +224,7 @@ namespace Webflow._8
                 }
                 // Reached only when the request finished without throwing; the catch blocks below
                 // report the same elapsed time together with the exception.
-                if (IdHelper.ToString() != new Guid().ToString())
+                if (IdHelper != Guid.Empty)
                 {
                     var tiempo = (int)DateTime.Now.Subtract(MarcaInicial).TotalMilliseconds;
                     WF.ReportarEjecicionWebClient(IdHelper, tiempo);
@@ -233,7 +232,7 @@ namespace Webflow._8
             }
             catch (HttpRequestException EWeb)
             {
-                if (IdHelper.ToString() != new Guid().ToString())
+                if (IdHelper != Guid.Empty)
                 {
                     var tiempo = (int)DateTime.Now.Subtract(MarcaInicial).TotalMilliseconds;
                     WF.ReportarEjecicionWebClient(IdHelper, tiempo, EWeb);
@@ -245,7 +244,7 @@ namespace Webflow._8
             }
             catch (Exception E)
             {
-                if (IdHelper.ToString() != new Guid().ToString())
+                if (IdHelper != Guid.Empty)
                 {
                     var tiempo = (int)DateTime.Now.Subtract(MarcaInicial).TotalMilliseconds;
                     WF.ReportarEjecicionWebClient(IdHelper, tiempo, E);

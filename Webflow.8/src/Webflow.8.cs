@@ -129,7 +129,7 @@ public class Webflow : IDisposable
     /// Snapshot copy, so callers may enumerate it while requests keep adding credits.
     /// </summary>
     public List<HelperCreditos> GetCreditosUsados =>
-        CreditosUsados.ToArray().Cast<KeyValuePair<Guid, HelperCreditos>>().Select(x => x.Value).ToList();
+        CreditosUsados.ToArray().Select(x => x.Value).ToList();
 
     #endregion
 
@@ -186,7 +186,7 @@ public class Webflow : IDisposable
         Hb.DTStages.Columns.Add("Status", typeof(string));
 
         // One row per stage with its queue, in-progress, success and failure counts.
-        foreach (HTMLStage Stage in Stages.Values.Cast<HTMLStage>().Select(Stage => Stage))
+        foreach (HTMLStage Stage in Stages.Values)
         {
             Hb.DTStages.Rows.Add(WebflowIdSesion.ToString(), Stage.StageId, Stage.LevelId, Stage.Tareas.Count(), Stage.Procesos.Count(), Stage.TareasLogradas.Count(), Stage.TareasFalladas.Count(), Stage.ActualState.ToString());
         }
@@ -339,10 +339,10 @@ public class Webflow : IDisposable
                         DataRow RowStep = StepTable.NewRow();
                         RowStep["id"] = Id;
                         RowStep["ResponseCode"] = Log.StepData.ResponseCode;
-                        RowStep["Headers"] = Log.StepData.Headers != null ? Log.StepData.Headers : null;
-                        RowStep["Values"] = Log.StepData.Values != null ? Log.StepData.Values : null;
-                        RowStep["ContentType"] = Log.StepData.ResponseContenttype != null ? Log.StepData.ResponseContenttype : null;
-                        RowStep["HTMLString"] = Log.StepData.HTML != null ? Log.StepData.HTML : null;
+                        RowStep["Headers"] = Log.StepData.Headers;
+                        RowStep["Values"] = Log.StepData.Values;
+                        RowStep["ContentType"] = Log.StepData.ResponseContenttype;
+                        RowStep["HTMLString"] = Log.StepData.HTML;
                         StepTable.Rows.Add(RowStep);
                     }
                 }
@@ -388,11 +388,11 @@ public class Webflow : IDisposable
         IEnumerable<HTMLStageConfiguration> StagesHijas;
         if (ParentStageId == "")
         {
-            StagesHijas = StagesConfiguration.Cast<HTMLStageConfiguration>().Where(C => C.StartMode == HTMLStageConfiguration.StartModes.OneTime && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Value == C.StageId).Count() == 0);
+            StagesHijas = StagesConfiguration.Where(C => C.StartMode == HTMLStageConfiguration.StartModes.OneTime && Relaciones.Where(R => R.Value == C.StageId).Count() == 0);
         }
         else
         {
-            StagesHijas = StagesConfiguration.Cast<HTMLStageConfiguration>().Where(C => C.StartMode == HTMLStageConfiguration.StartModes.OneTime && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Key == ParentStageId).Select(R => R.Value).ToList().Contains(C.StageId));
+            StagesHijas = StagesConfiguration.Where(C => C.StartMode == HTMLStageConfiguration.StartModes.OneTime && Relaciones.Where(R => R.Key == ParentStageId).Select(R => R.Value).ToList().Contains(C.StageId));
         }
 
         foreach (HTMLStageConfiguration Stage in StagesHijas)
@@ -489,7 +489,7 @@ public class Webflow : IDisposable
 
     private void Pausar()
     {
-        foreach (HTMLStage Stage in Stages.Values.Cast<HTMLStage>().Select(S => S))
+        foreach (HTMLStage Stage in Stages.Values)
         {
             Stage.Pause();
         }
@@ -539,7 +539,7 @@ public class Webflow : IDisposable
 
     private void Resume()
     {
-        foreach (HTMLStage Stage in Stages.Values.Cast<HTMLStage>().Select(S => S))
+        foreach (HTMLStage Stage in Stages.Values)
         {
             Stage.Resume(this);
         }
@@ -556,7 +556,7 @@ public class Webflow : IDisposable
         Logged = false;
         if (LogoutAction == WebflowLogoutType.Reset)
         {
-            foreach (HTMLStage Stage in Stages.Values.Cast<HTMLStage>().Select(S => S))
+            foreach (HTMLStage Stage in Stages.Values)
             {
                 Stage.ClearTasks();
             }
@@ -635,7 +635,7 @@ public class Webflow : IDisposable
     public List<HTMLStage> StageOutputFinder(HTMLStage StageDestino)
     {
         List<HTMLStage> StagesCola = new List<HTMLStage>();
-        List<string> Origenes = Relaciones.Cast<KeyValuePair<string, string>>().Where(K => K.Value == StageDestino.StageId).Select(K => K.Key).Distinct().ToList();
+        List<string> Origenes = Relaciones.Where(K => K.Value == StageDestino.StageId).Select(K => K.Key).Distinct().ToList();
         foreach (string Origen in Origenes)
         {
             StagesCola.Add(Stages[Origen]);
@@ -720,7 +720,7 @@ public class Webflow : IDisposable
     /// </summary>
     private bool IsActive()
     {
-        foreach (HTMLStage Stage in Stages.Values.Cast<HTMLStage>().Where(Stage => Stage.LevelId > 0 && Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Key == Stage.StageId).Count() == 0)) //Inicio
+        foreach (HTMLStage Stage in Stages.Values.Where(Stage => Stage.LevelId > 0 && Relaciones.Where(R => R.Key == Stage.StageId).Count() == 0)) //Inicio
         {
             HTMLStage StageActual = Stage;
             while (StageActual != null)
@@ -735,7 +735,7 @@ public class Webflow : IDisposable
                     // Only the first feeder of each stage is followed. When nothing feeds the
                     // stage, FirstOrDefault yields null, the dictionary lookup throws, and the
                     // catch below ends this chain.
-                    StageActual = Stages[Relaciones.Cast<KeyValuePair<string, string>>().Where(R => R.Value == StageActual.StageId).Select(R => R.Key).FirstOrDefault()];
+                    StageActual = Stages[Relaciones.Where(R => R.Value == StageActual.StageId).Select(R => R.Key).FirstOrDefault()];
                 }
                 catch (Exception Ex)
                 {
@@ -744,7 +744,7 @@ public class Webflow : IDisposable
             }
         }
 
-        foreach (HTMLStage Stage in Stages.Values.Cast<HTMLStage>().Where(Stage => Stage.LevelId == -1))
+        foreach (HTMLStage Stage in Stages.Values.Where(Stage => Stage.LevelId == -1))
         {
             if (Stage.Tareas.Count > 0 || Stage.GetEstatus() == State.Pending)
             {

@@ -90,8 +90,8 @@ namespace Webflow._8.Decoders{
             if(R.IsMatch(Respuesta.RespuestaString())){
                 List<string> Encontrado = new List<string>();
                 if(AllowMultipleValues){
-                    foreach(object o in R.Matches(Body)){
-                        foreach(Group g in ((Match)o).Groups){      
+                    foreach(Match o in R.Matches(Body)){
+                        foreach(Group g in o.Groups){      
                             Encontrado.Add( HttpUtility.HtmlDecode(g.Value));                            
                         }
                     }
@@ -138,7 +138,7 @@ namespace Webflow._8.Decoders{
             String Body = Respuesta.RespuestaString();
             return new HTMLDecoderRuleHelper(){
                 Respuesta = new KeyValuePair<string, object>(Key, Body),
-                Encontrado = Body != "" ? true : false
+                Encontrado = Body != ""
             };             
         }
     }
@@ -227,7 +227,7 @@ namespace Webflow._8.Decoders{
             // spaces before rows are searched. When it does not match, the whole body is kept.
             if(Config.ExpresionRegularGeneral != null && Config.ExpresionRegularGeneral != String.Empty){
                 Regex General = new Regex(Config.ExpresionRegularGeneral);
-                if(General.IsMatch((Body))){
+                if(General.IsMatch(Body)){
                     String NewBody = "";
                     foreach(Match m in General.Matches(Body)){
                         NewBody = NewBody + " " + m.Value;

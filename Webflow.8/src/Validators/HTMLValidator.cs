@@ -92,8 +92,7 @@ namespace Webflow._8.Validators{
         /// </summary>
         public override bool EsValido(HTMLResponseHelper Respuesta)
         {
-            bool HayCoincidencias = Respuesta.ResponseContentType?.MediaType == ContentType.MediaType;
-            return HayCoincidencias;
+            return Respuesta.ResponseContentType?.MediaType == ContentType.MediaType;
         }
     }
 
@@ -107,8 +106,7 @@ namespace Webflow._8.Validators{
 
         public override bool EsValido(HTMLResponseHelper Respuesta)
         {
-            bool HayCoincidencias = Respuesta.ResponseCode == ResponseCode;
-            return HayCoincidencias;
+            return Respuesta.ResponseCode == ResponseCode;
         }
     }
     
