@@ -15,7 +15,7 @@ public partial class ENOpcion : ComponentBase
   [Parameter] public EventCallback _actualizar { get; set; }
 
   int _starRating { get; set; }
-  public int StartRating
+  public int StarRating
   {
     get => _starRating;
 

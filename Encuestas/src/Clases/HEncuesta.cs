@@ -47,7 +47,7 @@ public class HEncuesta
   {
     int programacionId = Convert.ToInt32(DS.Tables[0].Rows[0]["ProgramacionId"].ToString());
     int encuestaId = Convert.ToInt32(DS.Tables[0].Rows[0]["EncuestaId"]);
-    string bienvenida = Convert.ToString(DS.Tables[1].Rows[0]["Bienvenida"]).ToString();
+    string bienvenida = Convert.ToString(DS.Tables[1].Rows[0]["Bienvenida"]);
 
     HEncuesta resultado = new(programacionId, encuestaId, bienvenida);
 
@@ -62,7 +62,7 @@ public class HEncuesta
 
 
       //AGREGANDO OPCIONES A LA PREGUNTA
-      foreach (DataRow drAux in from DataRow r in DS.Tables[3].Rows.Cast<DataRow>() where Convert.ToInt32(r["PreguntaId"]) == Convert.ToInt32(dr["PreguntaId"]) select r)
+      foreach (DataRow drAux in from DataRow r in DS.Tables[3].Rows where Convert.ToInt32(r["PreguntaId"]) == Convert.ToInt32(dr["PreguntaId"]) select r)
       {
         HOpcion.OpcionesTipo opcionTipo = (HOpcion.OpcionesTipo)Convert.ToInt32(drAux["OpcionTipoId"]);
         int opcionId = Convert.ToInt32(drAux["OpcionId"]);

@@ -70,7 +70,7 @@ public class HPregunta
           f => 
           f.Seleccionado 
           && f.RespuestaTexto.Trim() != string.Empty)
-          .Select(r => r.RespuestaTexto.ToString()
+          .Select(r => r.RespuestaTexto
           ).ToList();
     }
   }
