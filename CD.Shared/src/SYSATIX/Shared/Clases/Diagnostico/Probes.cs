@@ -63,7 +63,7 @@ public class Probes
             CumpleDNS = hayDNS,
 
             // Servidores
-            HayServicioWSServer = hayServicioSVC!,
+            HayServicioWSServer = hayServicioSVC,
             HayServicioAPICServer = CumpleAPI,
             HayServiciogRPCServer = hayServiciogRPC
         };

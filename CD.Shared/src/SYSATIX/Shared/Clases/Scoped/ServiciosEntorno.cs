@@ -15,11 +15,11 @@ namespace SYSATIX.Shared.Clases.Scoped
 
         public static EvveTor.GlobalClient CrearCliente(int timeoutSeconds = 120)
         {
-            var q = new EvveTor.GlobalClient();
+            var cliente = new EvveTor.GlobalClient();
 
-            q.InnerChannel.OperationTimeout = TimeSpan.FromSeconds(timeoutSeconds);
+            cliente.InnerChannel.OperationTimeout = TimeSpan.FromSeconds(timeoutSeconds);
 
-            return q;
+            return cliente;
         }
 
         public static void Login(

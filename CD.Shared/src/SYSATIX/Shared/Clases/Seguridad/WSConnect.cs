@@ -18,7 +18,7 @@ namespace SYSATIX.Shared.Clases.Seguridad
         ClientWebSocket? _conexion;
         RSACryptoServiceProvider RSA;
         Crypto _cryptoCOM;
-        public Crypto _cryptoFijo { get; private set; } = new Crypto(default(Crypto.Tipo), StaticValues.Valor("CD_FIXED_KEY", "<FIXED_KEY_PLACEHOLDER>"), StaticValues.Valor("CD_FIXED_IV", "<FIXED_IV_PLACEHOLDER>"));
+        public Crypto _cryptoFijo { get; private set; } = new Crypto(Crypto.Tipo.AES, StaticValues.Valor("CD_FIXED_KEY", "<FIXED_KEY_PLACEHOLDER>"), StaticValues.Valor("CD_FIXED_IV", "<FIXED_IV_PLACEHOLDER>"));
         Central _principal;
         /// <summary>
         /// Servidor de seguridad
@@ -251,7 +251,7 @@ namespace SYSATIX.Shared.Clases.Seguridad
                     }
                 case Operaciones.ActualizarSeguridad://Usuario Key
                     {
-                        _cryptoCOM = new Crypto(default(Crypto.Tipo), datos["Llave"], datos["Token"]);
+                        _cryptoCOM = new Crypto(Crypto.Tipo.AES, datos["Llave"], datos["Token"]);
                         _principal._dispositivo.IdSesion = new Guid(datos["Sesion"]);
                         //Envio Respuesta a Mensaje
                         respuesta.Add("x", "true");

@@ -261,9 +261,7 @@ public partial class GBCodigoVerificar
         _ = Task.Run(() =>
         {
             // Throws if the injected IPrincipal is not a Central.
-            Central s = (Central)principal;
-            IFormFactor f = formFactor;
-            ServiciosEntorno.OneTimePassVerificar(s, f, Email, Token, codigo, () =>
+            ServiciosEntorno.OneTimePassVerificar((Central)principal, formFactor, Email, Token, codigo, () =>
             {
                 DelegadoValido?.Invoke(Email, codigo);
                 Validando = false;

@@ -109,10 +109,10 @@ namespace SYSATIX.Shared.Controles.Globales
                         // The verifier calls this delegate itself, so the stage change is
                         // marshalled with InvokeAsync instead of relying on an event-driven
                         // render.
-                        InvokeAsync(new Action(() =>
+                        InvokeAsync(() =>
                         {
                             StateHasChanged();
-                        }));
+                        });
                     }));
                     builder.CloseComponent();
                     builder.AddMarkupContent(43, "\r\n            ");
@@ -207,20 +207,20 @@ namespace SYSATIX.Shared.Controles.Globales
                 // _token straight into GBCodigoVerificar.
                 _token = token;
                 EstadoVisual = Visual.Etapa2;
-                InvokeAsync(new Action(() =>
+                InvokeAsync(() =>
                 {
                     StateHasChanged();
-                }));
+                });
             },
             (ex) =>
             {
                 // Stays on Etapa1 and shows the service's message under the buttons. The user can
                 // correct the email and request again.
                 ErrorStr = ex.Message;
-                InvokeAsync(new Action(() =>
+                InvokeAsync(() =>
                 {
                     StateHasChanged();
-                }));
+                });
             });
         }
         public void ResetPassword()
@@ -231,10 +231,10 @@ namespace SYSATIX.Shared.Controles.Globales
             if (Pass1 != Pass2)
             {
                 ErrorStr = "La contraseña debe ser igual en los dos campos.";
-                InvokeAsync(new Action(() =>
+                InvokeAsync(() =>
                 {
                     StateHasChanged();
-                }));
+                });
                 return;
             }
             // Only string.Empty is rejected here. A value of spaces passes this check and is
@@ -242,10 +242,10 @@ namespace SYSATIX.Shared.Controles.Globales
             if (Pass1 == string.Empty)
             {
                 ErrorStr = "Porporcione una contraseña.";
-                InvokeAsync(new Action(() =>
+                InvokeAsync(() =>
                 {
                     StateHasChanged();
-                }));
+                });
                 return;
             }
             // The minimum is 8 characters, counted as UTF-16 units: "abc12345" passes, "abc1234"
@@ -253,10 +253,10 @@ namespace SYSATIX.Shared.Controles.Globales
             if (Pass1.Length < 8)
             {
                 ErrorStr = "La contrsaeña debe ser de al menos 8 caracteres.";
-                InvokeAsync(new Action(() =>
+                InvokeAsync(() =>
                 {
                     StateHasChanged();
-                }));
+                });
                 return;
             }
             // Sends email, token, new password and the verified code together. Nothing changes on
@@ -273,10 +273,10 @@ namespace SYSATIX.Shared.Controles.Globales
                 // On failure the user stays on Etapa3 with the fields kept, so they can retry or
                 // cancel.
                 ErrorStr = ex.Message;
-                InvokeAsync(new Action(() =>
+                InvokeAsync(() =>
                 {
                     StateHasChanged();
-                }));
+                });
             });
         }
         

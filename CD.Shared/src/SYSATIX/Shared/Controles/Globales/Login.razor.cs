@@ -457,10 +457,9 @@ namespace SYSATIX.Shared.Controles.Globales
                 {
                     var parameters = ((Central)principalUI).EncriptarFijo("1");
                     string endpoint = principalUI._servers._APIServer + "api/encuestas/" + parameters;
-                    string xmlString = api.DataGet(endpoint);
+                    string jsonString = api.DataGet(endpoint);
 
-                    var _HEncuesta = HEncuesta.FromDataSet(SerializadorJSON.DeSerializar<DataSet>(xmlString));
-                    OEncuesta = _HEncuesta;
+                    OEncuesta = HEncuesta.FromDataSet(SerializadorJSON.DeSerializar<DataSet>(jsonString));
                     principalUI.Log(Clases.Helpers.Entorno.HLogEvento.EventosTipo.Informacion, Clases.Helpers.Entorno.HLogEvento.EventosSeveridad.Hito, "Encuestas", "Crear usuario", new() { "loaded" });
 
 

@@ -93,7 +93,6 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
 
             ProcessId = Environment.ProcessId;
             Modulo = modulo;
-            Version = principal._version;
 
         }
         public HLogEvento(EventosTipo tipo, EventosSeveridad severidad, string modulo, string operacion, List<string> datos, Scoped.Central principal)
@@ -113,7 +112,6 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
 
             ProcessId = Environment.ProcessId;
             Modulo = modulo;
-            Version = principal._version;
 
         }
 
@@ -141,11 +139,10 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
 
             // StackTrace is null for an exception that was never thrown; the field then stays
             // empty, and the row leaves it as DBNull.
-            if (ex!.StackTrace != null)
+            if (ex.StackTrace != null)
             {
-                StackTrace = ex!.StackTrace;
+                StackTrace = ex.StackTrace;
             }
-            Version = principal._version;
 
 
         }
@@ -171,11 +168,10 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
             ErrorMessage = ex.Message;
             Modulo = modulo;
 
-            if (ex!.StackTrace != null)
+            if (ex.StackTrace != null)
             {
-                StackTrace = ex!.StackTrace;
+                StackTrace = ex.StackTrace;
             }
-            Version = principal._version;
 
         }
 
@@ -187,10 +183,9 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
         /// </summary>
         public override string ToString()
         {
-            var me = this;
-            var join = string.Join("; ", me.Datos ?? new List<string>());
+            var join = string.Join("; ", Datos ?? new List<string>());
 
-            return $"{me.IdSesion.ToString()}|{me.GetDateTimeString()}|{me.GetDateTimeStringUTC()}|{me.Asignacion}|{me.GetTipoString()}|{me.GetSeveridadString()}|{me.ProcessId}|{me.Operacion}|{join}|{me.ErrorMessage}|{me.StackTrace}|{me.Version}";
+            return $"{IdSesion}|{GetDateTimeString()}|{GetDateTimeStringUTC()}|{Asignacion}|{GetTipoString()}|{GetSeveridadString()}|{ProcessId}|{Operacion}|{join}|{ErrorMessage}|{StackTrace}|{Version}";
 
 
         }

@@ -60,16 +60,14 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
             // can only encrypt a small block, so a larger JSON payload is encrypted block by block
             // (key size in bytes less the 11 bytes of padding) and the blocks are joined.
             byte[] miDataEncriptada = data.Chunk(RSA.KeySize / 8 - 11).SelectMany(bloque => RSA.Encrypt(bloque, false)).ToArray();
-            var cryptodata = crypto.Encriptar(miDataEncriptada, true);
-            return cryptodata;
+            return crypto.Encriptar(miDataEncriptada, true);
 
         }
 
         public byte[] ToByte(Crypto crypto)
         {
             var data = Encoding.UTF8.GetBytes(SerializadorJSON.Serializar(this)!);
-            var cryptodata = crypto.Encriptar(data, true);
-            return cryptodata;
+            return crypto.Encriptar(data, true);
 
         }
 
@@ -79,8 +77,7 @@ namespace SYSATIX.Shared.Clases.Helpers.Entorno
         /// </summary>
         public static HSeguridadMensaje FromByte(Crypto crypto, byte[] data)
         {
-            var result = SerializadorJSON.DeSerializar<HSeguridadMensaje>(crypto.DecriptarTexto(Convert.ToBase64String(data), true))!;
-            return result;
+            return SerializadorJSON.DeSerializar<HSeguridadMensaje>(crypto.DecriptarTexto(Convert.ToBase64String(data), true))!;
 
         }
     }
