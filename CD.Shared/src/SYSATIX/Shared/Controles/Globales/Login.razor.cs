@@ -290,7 +290,7 @@ namespace SYSATIX.Shared.Controles.Globales
                 Task.Run(async () =>
                 {
                     principalUI._pruebas = await Clases.Diagnostico.Probes.Diagnostico(formFactorService, principalUI);
-                    principalUI.Log(Clases.Helpers.Entorno.HLogEvento.EventosTipo.Informacion, Clases.Helpers.Entorno.HLogEvento.EventosSeveridad.Hito, "Pruebas", "Resultado", new() { Newtonsoft.Json.JsonConvert.SerializeObject(principalUI._pruebas).ToString() });
+                    principalUI.Log(Clases.Helpers.Entorno.HLogEvento.EventosTipo.Informacion, Clases.Helpers.Entorno.HLogEvento.EventosSeveridad.Hito, "Pruebas", "Resultado", new() { Newtonsoft.Json.JsonConvert.SerializeObject(principalUI._pruebas) });
                     InvokeAsync(() =>
                     {
                         StateHasChanged();
